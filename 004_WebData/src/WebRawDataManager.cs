@@ -416,7 +416,7 @@ namespace WebData
                         WebRawDataFindStationStatus status = new WebRawDataFindStationStatus(matchingStation,
                             matchingStations.IndexOf(matchingStation), matchingStations.Count,
                             SubmittedObservations.IndexesOf(matchingStation.MatchedObservations),
-                            newMatching ? WebRawDataFindStationStatus.ActionEnum.StationCreated : WebRawDataFindStationStatus.ActionEnum.SessionCreated);
+                            newMatching ? WebRawDataFindStationStatus.ActionEnum.StationAdded : WebRawDataFindStationStatus.ActionEnum.StationUpdated);
                         OnFindingStation(status);
                     }
                 }

@@ -422,8 +422,10 @@ namespace WebData
 			}
 			else
 				this.webFileClient.Login = this.webFileClient.Password = "";
-			// These handlers are added on every call and never removed, so after n downloads each
-			// client event reaches this server's handlers n times.
+			// The handlers are removed before they are added, so each client event reaches this
+			// server's handlers once, however many downloads it made.
+			this.webFileClient.DownloadingFile -= OnDownloadingFile;
+			this.webFileClient.DownloadingFileError -= OnDownloadingFileError;
 			this.webFileClient.DownloadingFile += OnDownloadingFile;
 			this.webFileClient.DownloadingFileError += OnDownloadingFileError;
 			WebFileClient.StatusCode status = this.webFileClient.DownloadFile(

@@ -233,6 +233,7 @@ namespace WebData
 			rnfSoftService.NavigationFile.RemotePath = "/pub/data/[yyyy]/[ddd]/data_1/[ssss][ddd][h].[yy]n.Z";
 			rnfSoftService.NavigationFile.FileCompression = WebData.WebFileDecompression.CompressionType.TarZ;
 
+			rnfSoftService.GlonassNavigationFile = new WebRawDataFile();
 			rnfSoftService.GlonassNavigationFile.DataFormat = WebData.WebRawDataFile.FormatType.RINEX;
 			rnfSoftService.GlonassNavigationFile.TimeSpan = 60;
 			rnfSoftService.GlonassNavigationFile.FileName = "[ssss][ddd][h].[yy]g";
@@ -260,6 +261,7 @@ namespace WebData
 			rgpService.NavigationFile.RemotePath = "/pub/data/[yyyy]/[ddd]/data_30/brdc[ddd]0.[yy]n.Z";
 			rgpService.NavigationFile.FileCompression = WebData.WebFileDecompression.CompressionType.TarZ;
 
+			rgpService.GlonassNavigationFile = new WebRawDataFile();
 			rgpService.GlonassNavigationFile.DataFormat = WebData.WebRawDataFile.FormatType.RINEX;
 			rgpService.GlonassNavigationFile.TimeSpan = 1440;
 			rgpService.GlonassNavigationFile.FileName = "brdc[ddd]0.[yy]g";

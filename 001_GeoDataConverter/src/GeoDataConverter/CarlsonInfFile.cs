@@ -85,13 +85,13 @@ namespace GeoDataConverter
                 bool val;
                 switch(linearUnit)
                 {
-                    case GNSS.LinearUnit.USFeet:
+                    case GNSS.LinearUnit.SurveyFeet:
                         val = SetDicoValue(Key_linearUnit, this.linearUnitArray[0]);
                         break;
-                    case GNSS.LinearUnit.Metre:
+                    case GNSS.LinearUnit.Meters:
                         val = SetDicoValue(Key_linearUnit, this.linearUnitArray[1]);
                         break;
-                    case GNSS.LinearUnit.InternationalFeet:
+                    case GNSS.LinearUnit.Feet:
                         val = SetDicoValue(Key_linearUnit, this.linearUnitArray[2]);
                         break;
                     default:

@@ -1404,10 +1404,10 @@ namespace GeoDataConverter
 				if (!m.Success)
 					return false;
 
-				terminalDateTime = new DateTime();
-				terminalDateTime.AddMonths(int.Parse(m.Groups[1].Value, CultureInfo.InvariantCulture));
-				terminalDateTime.AddDays(int.Parse(m.Groups[2].Value, CultureInfo.InvariantCulture));
-				terminalDateTime.AddYears(int.Parse(m.Groups[3].Value, CultureInfo.InvariantCulture));
+				terminalDateTime = new DateTime(
+					int.Parse(m.Groups[3].Value, CultureInfo.InvariantCulture),
+					int.Parse(m.Groups[1].Value, CultureInfo.InvariantCulture),
+					int.Parse(m.Groups[2].Value, CultureInfo.InvariantCulture)) + terminalDateTime.TimeOfDay;
 
 				got = true;
 			}
@@ -1430,10 +1430,10 @@ namespace GeoDataConverter
 				if (!m.Success)
 					return false;
 
-				terminalDateTime = new DateTime();
-				terminalDateTime.AddHours(int.Parse(m.Groups[1].Value, CultureInfo.InvariantCulture));
-				terminalDateTime.AddMinutes(int.Parse(m.Groups[2].Value, CultureInfo.InvariantCulture));
-				terminalDateTime.AddSeconds(int.Parse(m.Groups[3].Value, CultureInfo.InvariantCulture));
+				terminalDateTime = terminalDateTime.Date + new TimeSpan(
+					int.Parse(m.Groups[1].Value, CultureInfo.InvariantCulture),
+					int.Parse(m.Groups[2].Value, CultureInfo.InvariantCulture),
+					int.Parse(m.Groups[3].Value, CultureInfo.InvariantCulture));
 
 				got = true;
 			}

@@ -28,8 +28,8 @@ namespace GeoDataConverter
 
 		protected List<string> rows = new List<string>();
 		private StringBuilder tableName = new StringBuilder();
-		private LatitudeConverter latitude = new LatitudeConverter();
-		private LongitudeConverter longitude = new LongitudeConverter();
+		private FieldLatConverter latitude = new FieldLatConverter();
+		private FieldLongConverter longitude = new FieldLongConverter();
 
 		/// <summary>
 		/// 是否使用当前的语言设置
