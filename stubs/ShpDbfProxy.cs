@@ -545,6 +545,11 @@ namespace ShpDbfProxy
 
         private void Save()
         {
+            if (fields.Count == 0)
+            {
+                SaveWithoutFields();
+                return;
+            }
             using (DbfWriter writer = new DbfWriter(filePath, fields, encoding))
             {
                 foreach (object[] record in records)
@@ -553,6 +558,32 @@ namespace ShpDbfProxy
                         fields[i].Value = record[i];
                     writer.Write();
                 }
+            }
+        }
+
+        /// <summary>
+        /// NetTopologySuite gives a table without columns an Id column, so such a table is written
+        /// here: the dBASE header, with the language driver byte NetTopologySuite gives the
+        /// encoding, and one deletion flag a record.
+        /// </summary>
+        private void SaveWithoutFields()
+        {
+            MemoryStream probe = new MemoryStream();
+            using (new DbfWriter(probe, new DbfField[] { new DbfLogicalField("X") }, encoding)) { }
+            DateTime today = DateTime.Today;
+            using (BinaryWriter writer = new BinaryWriter(File.Create(filePath)))
+            {
+                writer.Write(new byte[] { 3, (byte)(today.Year - 1900), (byte)today.Month, (byte)today.Day });
+                writer.Write(records.Count);
+                writer.Write((short)33);
+                writer.Write((short)1);
+                writer.Write(new byte[17]);
+                writer.Write(probe.ToArray()[29]);
+                writer.Write(new byte[2]);
+                writer.Write((byte)0x0D);
+                for (int i = 0; i < records.Count; i++)
+                    writer.Write((byte)' ');
+                writer.Write((byte)0x1A);
             }
         }
 
