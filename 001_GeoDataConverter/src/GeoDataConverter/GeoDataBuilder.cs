@@ -6,7 +6,7 @@ namespace GeoDataConverter
 	/// </summary>
 	public abstract class GeoDataBuilder
 	{
-		protected Geometry.CoordinateKindEnum wantedCoordinateKind = Geometry.CoordinateKindEnum.Local;
+		protected Geometry.CoordinateKindEnum wantedCoordinateKind;
 
 		public abstract object BuildMap(string name, int size, bool hasLayers);
 		public abstract object BuildLayer(object owner, int index, string name, string folder, int size);
