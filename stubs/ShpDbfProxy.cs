@@ -344,12 +344,12 @@ namespace ShpDbfProxy
 
         public bool ReadPoint(int index, ref PointRecord point)
         {
-            Point read = CanRead(index) ? records[index] as Point : null;
-            if (read == null)
+            PointRecord3D read = new PointRecord3D();
+            if (!ReadPoint(index, ref read))
                 return false;
-            point.t = (int)type;
-            point.coord.x = read.X;
-            point.coord.y = read.Y;
+            point.t = read.t;
+            point.coord.x = read.coord.x;
+            point.coord.y = read.coord.y;
             return true;
         }
 
