@@ -83,7 +83,7 @@ namespace ShpDbfProxy
     /// </summary>
     public class CPolyLine
     {
-        private static readonly GeometryFactory factory = new GeometryFactory();
+        internal static readonly GeometryFactory factory = new GeometryFactory();
         private int type;
         private List<CoordinateZ> points = new List<CoordinateZ>();
         private List<int> parts = new List<int>();
@@ -229,7 +229,7 @@ namespace ShpDbfProxy
 
     public class ShpFile
     {
-        private static readonly GeometryFactory factory = new GeometryFactory();
+        private static readonly GeometryFactory factory = CPolyLine.factory;
         private string filePath;
         private ShapefileTypeEnum type = ShapefileTypeEnum.NullShape;
         private ERectangle extent = new ERectangle(0, 0, 0, 0);
