@@ -64,7 +64,7 @@ namespace Tests
         public void CsvParserReadsEveryColumnItKnows()
         {
             string file = WriteFile("WKT", "header",
-                "P1,fence,2000.5,5000.25,100.125,,,,0.1,0.2,0.3,12,1.6,FIXED,Y,0.01,0.02,2020,6,15,10,30,45,500,90,1.8,1.9,,",
+                "P1,fence,2000.5,5000.25,100.125,45.5,5.75,bad,0.1,0.2,0.3,12,1.6,FIXED,Y,0.01,0.02,2020,6,15,10,30,45,500,90,1.8,1.9,,",
                 "short,row",
                 "P2,,x,5000,100,,,,,,,,,,,,,,,,,,,,,,,,");
             NmeaBuilder builder = new NmeaBuilder(null, false, NmeaBuilder.NmeaFormatEnum.formatGGA);
@@ -79,6 +79,12 @@ namespace Tests
             Assert.StartsWith("$GPGGA," + start.ToString("HHmmss.ff", CultureInfo.InvariantCulture) + ",", builder.Result[0]);
             Assert.EndsWith(",E,4,12,,100.125,M,,,,", builder.Result[0]);
             Assert.Equal(start.AddSeconds(90), builder.CurrentUtcTime);
+
+            Collector collector = new Collector();
+            new ProMarkFieldCsvParser(collector, file).Parse();
+            Assert.Equal(45.5, collector.Points[0].KnownAttributes.LATITUDE_WGS84);
+            Assert.Equal(5.75, collector.Points[0].KnownAttributes.LONGITUDE_WGS84);
+            Assert.Null(collector.Points[0].KnownAttributes.ALTITUDE_WGS84);
         }
 
         [Fact]
@@ -112,7 +118,6 @@ namespace Tests
                 "FAST Survey Version 5.07 beta",
                 "GPS,PN1,LA40.000000,LN-105.000000,EL1600.000,--",
                 "--GS,PN1,N 5000.000,E 2000.000,EL1600.000,--",
-                "--HRMS:0.010, VRMS:0.020, STATUS:FIXED, SATS:12, PDOP:1.500, HDOP:0.800, VDOP:1.200",
                 "--HRMS:bad",
                 "--DT06-15-2020",
                 "--TM10:30:45",
@@ -120,29 +125,34 @@ namespace Tests
                 "G1,BPBASE,PN1,DX100.000,DY200.000,DZ-50.000",
                 "G2,VX0.0001,VY0.0002,VZ0.0003",
                 "G3,XY0.00001,XZ0.00002,YZ0.00003",
-                "GPS,PN2,LA40.001000,LN-105.001000,EL1601.000,--",
-                "--GS,PN2,N 5100.000,E 2100.000,EL1601.000,--",
-                "--10 Valid Readings out of 12 Readings",
-                "--08 Fixed Readings out of 12",
-                "--02 Float Readings out of 12",
-                "--HRMS Avg:0.015 SD:0.002 Min:0.010 Max:0.020",
-                "--Nor Min:5099.9 Max:5100.1",
-                "--Nor Avg:5100.0 SD:0.05",
-                "--Number of Satellites Avg:11 Min:10 Max:12",
-                "--Note",
+                "--HRMS:0.010, VRMS:0.020, STATUS:FIXED, SATS:12, PDOP:1.500, HDOP:0.800, VDOP:1.200",
                 "--Offset GPS by Distance/Angle",
-                "--Offset GPS,PN3,LA40.002000,LN-105.002000,EL1602.000,--",
+                "--Offset GPS,PN2,LA40.002000,LN-105.002000,EL1602.000,--",
                 "--Up Vertical Offset:0.500",
                 "OF,AZ45.0,CE0.0,HD10.000",
-                "GPS,PN3,LA40.002100,LN-105.002100,EL1602.500,--",
-                "--GS,PN3,N 5200.000,E 2200.000,EL1602.500,--");
+                "GPS,PN2,LA40.002100,LN-105.002100,EL1602.500,--",
+                "--GS,PN2,N 5200.000,E 2200.000,EL1602.500,--",
+                "--5 Valid Readings out of 6 Readings",
+                "--5 Fixed Readings out of 6",
+                "--1 Float Readings out of 6",
+                "--HRMS Avg:0.015 SD:0.002 Min:0.010 Max:0.020",
+                "--VRMS Avg:0.025 SD:0.003 Min:0.020 Max:0.030",
+                "--HDOP Avg:0.80 Min:0.70 Max:0.90",
+                "--VDOP Avg:1.50 Min:1.40 Max:1.60",
+                "--PDOP Avg:1.70 Min:1.60 Max:1.80",
+                "--Nor Min:5199.9 Max:5200.1",
+                "--Nor Avg:5200.0 SD:0.05",
+                "--Number of Satellites Avg:13 Min:10 Max:14",
+                "GPS,PN3,LA40.001000,LN-105.001000,EL1601.000,--",
+                "--GS,PN3,N 5100.000,E 2100.000,EL1601.000,--",
+                "--Note: end of job");
             Collector collector = new Collector();
             CarlsonRw5Parser parser = new CarlsonRw5Parser(collector, file);
             parser.Parse();
 
             Assert.True(parser.Got);
             Assert.Equal("5.07 beta", parser.Version);
-            Assert.Equal(new List<int> { 5 }, parser.ErrorLines);
+            Assert.Equal(new List<int> { 4 }, parser.ErrorLines);
             Assert.Equal(new[] { "1", "2", "3" }, collector.Points.Select(p => p.Name));
 
             KnownAttributeSet first = collector.Points[0].KnownAttributes;
@@ -160,25 +170,34 @@ namespace Tests
             Assert.Equal(0.0002, first.VECTOR_VAR_Y);
             Assert.Equal(0.00003, first.VECTOR_COVAR_YZ);
 
+            // The offset group after point 1 starts point 2 and takes none of point 1's values.
             KnownAttributeSet second = collector.Points[1].KnownAttributes;
-            Assert.Equal(12, second.READINGS_MAX);
-            Assert.Equal(10, second.READINGS_VALID);
-            Assert.Equal(8, second.READINGS_FIXED);
-            Assert.Equal(2, second.READINGS_FLOAT);
-            Assert.Equal(0.0, second.HRMS);
+            Assert.Equal(OffsetModeEnum.OFFSET_DISTANCE_ANGLE, second.OFFSET_METHOD);
+            Assert.Equal(40.002, second.OFFSET_PIVOT_1_LA);
+            Assert.Equal(-105.002, second.OFFSET_PIVOT_1_LN);
+            Assert.Equal(45.0, second.OFFSET_AZ);
+            Assert.Equal(10.0, second.OFFSET_HD1);
+            Assert.Equal(40.0021, second.LATITUDE_WGS84);
+            Assert.Equal(6, second.READINGS_MAX);
+            Assert.Equal(5, second.READINGS_VALID);
+            Assert.Equal(5, second.READINGS_FIXED);
+            Assert.Equal(1, second.READINGS_FLOAT);
+            // Without direct values the averages stand in.
+            Assert.Equal(new double?[] { 0.015, 0.025, 0.80, 1.50, 1.70 }, new[] { second.HRMS, second.VRMS, second.HDOP, second.VDOP, second.PDOP });
+            Assert.Equal(13, second.SATELLITES);
+            Assert.Null(second.SOLUTION_STATUS);
             Assert.Equal(0.002, second.AVG_HRMS_SD);
-            Assert.Equal(5099.9, second.AVG_NORTH_MIN);
-            Assert.Equal(5100.0, second.AVG_NORTH_VALUE);
+            Assert.Equal(5199.9, second.AVG_NORTH_MIN);
+            Assert.Equal(5200.0, second.AVG_NORTH_VALUE);
             Assert.Equal(10, second.AVG_SATELLITES_MIN);
             Assert.Null(second.VECTOR_NAME);
 
+            // The last point, ended by a line that decodes nothing, has neither direct nor averaged
+            // values.
             KnownAttributeSet third = collector.Points[2].KnownAttributes;
-            Assert.Equal(OffsetModeEnum.OFFSET_DISTANCE_ANGLE, third.OFFSET_METHOD);
-            Assert.Equal(40.002, third.OFFSET_PIVOT_1_LA);
-            Assert.Equal(-105.002, third.OFFSET_PIVOT_1_LN);
-            Assert.Equal(45.0, third.OFFSET_AZ);
-            Assert.Equal(10.0, third.OFFSET_HD1);
-            Assert.Equal(40.0021, third.LATITUDE_WGS84);
+            Assert.Equal(40.001, third.LATITUDE_WGS84);
+            Assert.Null(third.HRMS);
+            Assert.Null(third.SATELLITES);
         }
 
         [Fact]

@@ -13,7 +13,7 @@ namespace GeoDataConverter
 		private List<int> errorLines;
 
 		/// <summary>
-		/// True when the last decoded row yielded data; ParsePoint uses it to decide whether the
+		/// True when the last decoded row yielded data; ParsePoint gathers it to decide whether the
 		/// end of input ends a point.
 		/// </summary>
 		private bool got = false;
@@ -25,6 +25,7 @@ namespace GeoDataConverter
 		private List<string> rows;
 		private int rowNum;
 		private int firstRowNum;
+		private int offsetHeaderRow;
 
 		private string name;
 		private Geometry wgs84Coordinates;
@@ -297,19 +298,20 @@ namespace GeoDataConverter
 		public bool ParsePoint()
 		{
 			bool ret = false;
+			bool gathered = false;
 			try
 			{
 				while ((rowNum < rows.Count))
 				{
-					GetFields();
+					gathered |= GetFields();
 
 					if (!gotPoint)
 					{
 						++rowNum;
 
-						// End of input counts as a point boundary only if the last row decoded
-						// something; otherwise an empty tail yields no point.
-						if (rowNum == rows.Count && !gotPoint && got)
+						// End of input counts as a point boundary only if a row of this point
+						// decoded something; otherwise an empty tail yields no point.
+						if (rowNum == rows.Count && !gotPoint && gathered)
 						{
 							gotPoint = true;
 							ret = true;
@@ -355,8 +357,8 @@ namespace GeoDataConverter
 		}
 
 		/// <summary>
-		/// Clears all point fields. Scalar statistics go back to 0 rather than null, and rowNum is
-		/// kept so parsing resumes where it stopped.
+		/// Clears all point fields. Scalar statistics go back to null, so the averages can stand in
+		/// for them, and rowNum is kept so parsing resumes where it stopped.
 		/// </summary>
 		public void Reset()
 		{
@@ -367,13 +369,13 @@ namespace GeoDataConverter
 			this.wgs84Coordinates = null;
 			this.vector = null;
 			this.offsetParams = null;
-			this.hrms = 0.0;
-			this.vrms = 0.0;
+			this.hrms = null;
+			this.vrms = null;
 			this.status = KnownStatusEnum.NONE;
-			this.svs = 0;
-			this.pdop = 0.0;
-			this.hdop = 0.0;
-			this.vdop = 0.0;
+			this.svs = null;
+			this.pdop = null;
+			this.hdop = null;
+			this.vdop = null;
 			this.northAvgParams = null;
 			this.eastAvgParams = null;
 			this.elevationAvgParams = null;
@@ -611,6 +613,7 @@ namespace GeoDataConverter
 			{
 				if (rows[rowNum].IndexOf("--Offset GPS by") == 0)
 				{
+					offsetHeaderRow = rowNum;
 
 					if (rows[rowNum].IndexOf("Distance/Angle") > 0)
 						this.got = Offset_DistanceAngle_Decoder(OffsetModeEnum.OFFSET_DISTANCE_ANGLE);
@@ -680,9 +683,9 @@ namespace GeoDataConverter
 				if (!m.Success)
 					return TraceFalse(row);
 
-				// The offset GPS line sits two rows after the "--Offset GPS by" header, so offset
-				// 2 rewinds rowNum to the header when this line starts a new point.
-				if (IsPointCompleted(m.Groups[1].Value, 2))
+				// The offset GPS lines follow the "--Offset GPS by" header, so the offset rewinds
+				// rowNum to the header when this line starts a new point.
+				if (IsPointCompleted(m.Groups[1].Value, rowNum - offsetHeaderRow))
 					return false;
 
 				offsetPoint = new Geometry(
@@ -1069,7 +1072,7 @@ namespace GeoDataConverter
 
 				// The first group is the valid count and the second the total, e.g. "--5 Valid
 				// Readings out of 6 Readings" gives Valid 5, Readings 6.
-				reg = new Regex("^--([^ ]+) Valid Readings out of ([^R].+) Readings");
+				reg = new Regex("^--([^ ]+) Valid Readings out of ([^R].*) Readings");
 				m = reg.Match(rows[rowNum]);
 
 				if (!m.Success)
@@ -1089,7 +1092,7 @@ namespace GeoDataConverter
 				{
 					++rowNum;
 
-					reg = new Regex("^--([^ ]\\d+) (.+) Readings out of (\\d+)");
+					reg = new Regex("^--([^ ]\\d*) (.+) Readings out of (\\d+)");
 					m = reg.Match(rows[rowNum]);
 
 					if (m.Success)

@@ -205,8 +205,8 @@ namespace GeoDataConverter
                     }
                 }
                 // A value stored directly on the point wins over the averaged one, and the average
-                // is used only as a fallback. The same rule applies to VRMS, HDOP, VDOP and PDOP
-                // below.
+                // is used only as a fallback. The same rule applies to VRMS, HDOP, VDOP, PDOP and
+                // the satellites below.
                 if (rw5Fields.Hrms != null)
                 {
                     feature.KnownAttributes.HRMS = rw5Fields.Hrms;
@@ -270,6 +270,13 @@ namespace GeoDataConverter
                 if (rw5Fields.Svs != null)
                 {
                     feature.KnownAttributes.SATELLITES = rw5Fields.Svs;
+                }
+                else if (rw5Fields.SvsAvgParams != null)
+                {
+                    if (rw5Fields.SvsAvgParams.Average != null)
+                    {
+                        feature.KnownAttributes.SATELLITES = rw5Fields.SvsAvgParams.Average;
+                    }
                 }
                 if (rw5Fields.NorthAvgParams != null)
                 {

@@ -184,11 +184,22 @@ namespace GeoDataConverter
                     return false;
                 }
                 //lat lon alt are at site 5, 6, 7
+                double lat84, lon84, alt84;
+                if (double.TryParse(values[5], NumberStyles.Any, CultureInfo.InvariantCulture, out lat84))
+                {
+                    this.lat84 = lat84;
+                }
+                if (double.TryParse(values[6], NumberStyles.Any, CultureInfo.InvariantCulture, out lon84))
+                {
+                    this.lon84 = lon84;
+                }
+                if (double.TryParse(values[7], NumberStyles.Any, CultureInfo.InvariantCulture, out alt84))
+                {
+                    this.alt84 = alt84;
+                }
 
                 //Delta x,y,z
                 double deltaX, deltaY, deltaZ;
-                // Columns 5 to 7 (latitude, longitude, altitude) are never read, so Lat84, Lon84
-                // and Alt84 are always null.
                 if (double.TryParse(values[8], NumberStyles.Any, CultureInfo.InvariantCulture, out deltaX))
                 {
                     this.deltaX = deltaX;
