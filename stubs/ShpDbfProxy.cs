@@ -5,7 +5,9 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Text;
+using NetTopologySuite.Algorithm;
 using NetTopologySuite.Geometries;
 using NetTopologySuite.IO.Esri;
 using NetTopologySuite.IO.Esri.Dbf;
@@ -79,13 +81,13 @@ namespace ShpDbfProxy
 
     /// <summary>
     /// A polyline or polygon record: its vertices and the index of the first vertex of each part.
-    /// Points are added to the last part.
+    /// Points are added to the last part. Each vertex keeps the M value read, NaN when it has none.
     /// </summary>
     public class CPolyLine
     {
         internal static readonly GeometryFactory factory = new GeometryFactory();
         private int type;
-        private List<CoordinateZ> points = new List<CoordinateZ>();
+        private List<CoordinateZM> points = new List<CoordinateZM>();
         private List<int> parts = new List<int>();
 
         public CPolyLine(int type)
@@ -106,7 +108,7 @@ namespace ShpDbfProxy
             if (points.Count == 0)
                 return 0;
             Envelope envelope = new Envelope();
-            foreach (CoordinateZ point in points)
+            foreach (CoordinateZM point in points)
                 envelope.ExpandToInclude(point);
             switch (index)
             {
@@ -149,7 +151,7 @@ namespace ShpDbfProxy
 
         public void SetPoint(int index, double x, double y, double z)
         {
-            points[index] = new CoordinateZ(x, y, z);
+            points[index] = new CoordinateZM(x, y, z, points[index].M);
         }
 
         /// <summary>
@@ -164,18 +166,20 @@ namespace ShpDbfProxy
         {
             if (parts.Count == 0)
                 parts.Add(0);
-            points.Add(new CoordinateZ(x, y, z));
+            points.Add(new CoordinateZM(x, y, z, double.NaN));
             return points.Count - 1;
         }
 
         /// <summary>
-        /// Each part becomes a line, or for an area a ring, closed when its ends differ.
+        /// Each part becomes a line, or for an area a ring, closed when its ends differ. As in a
+        /// shapefile, a counter-clockwise ring inside an outer ring is a hole of it, and every
+        /// other ring is an outer ring.
         /// </summary>
         internal Geometry ToGeometry()
         {
             int begin = 0, end = 0;
             LineString[] lines = new LineString[parts.Count];
-            Polygon[] polygons = new Polygon[parts.Count];
+            List<LinearRing> shells = new List<LinearRing>(), holes = new List<LinearRing>();
             for (int part = 0; part < parts.Count; part++)
             {
                 GetPartIndexes(part, ref begin, ref end);
@@ -184,12 +188,27 @@ namespace ShpDbfProxy
                 {
                     if (!coordinates[0].Equals2D(coordinates[coordinates.Count - 1]))
                         coordinates.Add(coordinates[0].Copy());
-                    polygons[part] = factory.CreatePolygon(coordinates.ToArray());
+                    LinearRing ring = factory.CreateLinearRing(coordinates.ToArray());
+                    (Orientation.IsCCW(ring.CoordinateSequence) ? holes : shells).Add(ring);
                 }
                 else
                     lines[part] = factory.CreateLineString(coordinates.ToArray());
             }
-            return IsArea ? (Geometry)factory.CreateMultiPolygon(polygons) : factory.CreateMultiLineString(lines);
+            if (!IsArea)
+                return factory.CreateMultiLineString(lines);
+            List<List<LinearRing>> inner = shells.Select(shell => new List<LinearRing>()).ToList();
+            foreach (LinearRing hole in holes)
+            {
+                int shell = shells.FindIndex(outer => PointLocation.IsInRing(hole.Coordinate, outer.Coordinates));
+                if (shell < 0)
+                {
+                    shells.Add(hole);
+                    inner.Add(new List<LinearRing>());
+                }
+                else
+                    inner[shell].Add(hole);
+            }
+            return factory.CreateMultiPolygon(shells.Select((shell, i) => factory.CreatePolygon(shell, inner[i].ToArray())).ToArray());
         }
 
         internal void FromGeometry(Geometry geometry)
@@ -211,7 +230,7 @@ namespace ShpDbfProxy
                 {
                     parts.Add(points.Count);
                     foreach (Coordinate c in ring.Coordinates)
-                        points.Add(new CoordinateZ(c.X, c.Y, double.IsNaN(c.Z) ? 0 : c.Z));
+                        points.Add(new CoordinateZM(c.X, c.Y, double.IsNaN(c.Z) ? 0 : c.Z, c.M));
                 }
             }
         }
@@ -274,6 +293,7 @@ namespace ShpDbfProxy
             List<Geometry> read = new List<Geometry>();
             try
             {
+                List<bool> measured = ReadMeasured();
                 using (Stream stream = File.OpenRead(filePath))
                 using (ShpReader reader = Shp.OpenRead(stream))
                 {
@@ -281,7 +301,11 @@ namespace ShpDbfProxy
                     Envelope box = reader.BoundingBox;
                     extent = new ERectangle(box.MinX, box.MaxX, box.MinY, box.MaxY);
                     while (reader.Read())
+                    {
+                        if (!measured[read.Count])
+                            reader.Geometry.Apply(new NoMeasures());
                         read.Add(reader.Geometry);
+                    }
                 }
             }
             catch
@@ -292,6 +316,42 @@ namespace ShpDbfProxy
             isOpen = true;
             writable = !readOnly;
             return true;
+        }
+
+        /// <summary>
+        /// Whether each record of the file holds M values. Z and M records may leave them out, and
+        /// NetTopologySuite then gives the record M values from the bytes before them.
+        /// </summary>
+        private List<bool> ReadMeasured()
+        {
+            List<bool> measured = new List<bool>();
+            byte[] bytes = File.ReadAllBytes(filePath);
+            for (int at = 100; at + 12 <= bytes.Length; )
+            {
+                int length = 2 * ((bytes[at + 4] << 24) | (bytes[at + 5] << 16) | (bytes[at + 6] << 8) | bytes[at + 7]);
+                int shape = BitConverter.ToInt32(bytes, at + 8);
+                int withoutM = 4;
+                if (shape % 10 == 1)
+                    withoutM = shape / 10 == 1 ? 28 : 20;
+                else if (shape % 10 == 3 || shape % 10 == 5)
+                {
+                    int count = BitConverter.ToInt32(bytes, at + 48);
+                    withoutM = 44 + 4 * BitConverter.ToInt32(bytes, at + 44) + 16 * count + (shape / 10 == 1 ? 16 + 8 * count : 0);
+                }
+                measured.Add(length > withoutM);
+                at += 8 + length;
+            }
+            return measured;
+        }
+
+        /// <summary>
+        /// Sets every M value to NaN, which is written as no data.
+        /// </summary>
+        private class NoMeasures : ICoordinateSequenceFilter
+        {
+            public bool Done { get { return false; } }
+            public bool GeometryChanged { get { return true; } }
+            public void Filter(CoordinateSequence sequence, int index) { sequence.SetM(index, double.NaN); }
         }
 
         public void Close()
@@ -377,7 +437,7 @@ namespace ShpDbfProxy
 
         public bool WritePoint(int index, ref PointRecord3D point)
         {
-            return SetRecord(index, factory.CreatePoint(new CoordinateZ(point.coord.x, point.coord.y, point.coord.z)));
+            return SetRecord(index, factory.CreatePoint(new CoordinateZM(point.coord.x, point.coord.y, point.coord.z, double.NaN)));
         }
 
         public bool InsertPoint(ref PointRecord point)
@@ -392,7 +452,7 @@ namespace ShpDbfProxy
 
         public bool InsertPoint(ref PointRecord3D point)
         {
-            return AddRecord(factory.CreatePoint(new CoordinateZ(point.coord.x, point.coord.y, point.coord.z)));
+            return AddRecord(factory.CreatePoint(new CoordinateZM(point.coord.x, point.coord.y, point.coord.z, double.NaN)));
         }
 
         public bool ReadLine(int index, CPolyLine line)

@@ -2,7 +2,14 @@ using System;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
+using System.Linq;
 using MapData;
+using NetTopologySuite.Features;
+using CoordinateM = NetTopologySuite.Geometries.CoordinateM;
+using GeometryFactory = NetTopologySuite.Geometries.GeometryFactory;
+using ShapeGeometry = NetTopologySuite.Geometries.Geometry;
+using WKTReader = NetTopologySuite.IO.WKTReader;
+using NetTopologySuite.IO.Esri;
 using Xunit;
 
 namespace Tests
@@ -34,6 +41,25 @@ namespace Tests
             Assert.True(storage.AddAttribute((int)AttributeType.boolean, "CHECKED", 1));
             Assert.True(storage.AddAttribute((int)AttributeType.date, "SURVEYED", 8));
             return storage;
+        }
+
+        /// <summary>A shapefile of one record, made by another program.</summary>
+        static string WriteShapefile(string folder, string name, ShapeGeometry geometry)
+        {
+            string path = Path.Combine(folder, name + ".shp");
+            Shapefile.WriteAllFeatures(new[] { new Feature(geometry, new AttributesTable { { "NAME", name } }) }, path);
+            return path;
+        }
+
+        static ShapeGeometry RewriteFirstLine(string path)
+        {
+            ShapeStorage storage = new ShapeStorage(path);
+            Assert.True(storage.Open());
+            Line line = storage.NewLine();
+            Assert.True(storage.GetLine(0, line));
+            Assert.True(storage.SetLine(0, line));
+            storage.Close();
+            return Shapefile.ReadAllGeometries(path)[0];
         }
 
         static AttributeCollection Attributes(string name, double height, bool isChecked, DateTime date)
@@ -123,6 +149,17 @@ namespace Tests
             MapPoint point = new MapPoint();
             Assert.False(opened.GetPoint(0, ref point));
             opened.Close();
+
+            // Lines written back unchanged keep an area's hole and a line's M values.
+            string folder = Path.GetDirectoryName(path);
+            ShapeGeometry hole = new WKTReader().Read("POLYGON ((0 0, 0 10, 10 10, 10 0, 0 0), (2 2, 8 2, 8 8, 2 8, 2 2))");
+            Assert.True(hole.EqualsExact(RewriteFirstLine(WriteShapefile(folder, "hole", hole)).GetGeometryN(0)));
+            ShapeGeometry twoParts = new WKTReader().Read("MULTILINESTRING ((0 0, 1 1), (2 2, 3 3))");
+            Assert.True(twoParts.EqualsExact(RewriteFirstLine(WriteShapefile(folder, "parts", twoParts))));
+            ShapeGeometry measured = new GeometryFactory().CreateLineString(new[] { new CoordinateM(0, 0, 1),
+                new CoordinateM(1, 0, 2), new CoordinateM(1, 1, 3), new CoordinateM(0, 1, 4), new CoordinateM(0, 0, 1) });
+            measured = RewriteFirstLine(WriteShapefile(folder, "measured", measured));
+            Assert.Equal(new[] { 1.0, 2, 3, 4, 1 }, measured.Coordinates.Select(c => c.M));
         }
 
         [Fact]
@@ -143,6 +180,14 @@ namespace Tests
             Assert.Equal(new[] { 4.0, 5, 6.5 }, new[] { x, y, z });
             Assert.Null(opened.NewLine());
             opened.Close();
+            // The record's M is no data, also in a file whose records have none once it is edited.
+            Assert.True(BitConverter.ToDouble(File.ReadAllBytes(path), 136) < -1e38);
+            path = WriteShapefile(Path.GetDirectoryName(path), "other", new WKTReader().Read("POINT Z (1 2 3)"));
+            opened = new ShapeStorage(path);
+            Assert.True(opened.Open());
+            Assert.True(opened.AddPoint(4, 5, 6, new AttributeCollection()));
+            opened.Close();
+            Assert.True(BitConverter.ToDouble(File.ReadAllBytes(path), 136) < -1e38);
         }
 
         [Fact]
