@@ -6,14 +6,16 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
+using System.Linq;
 
 namespace RinexTool
 {
     public class Rinex
     {
         /// <summary>
-        /// Writes the first file's header, then every epoch of the files between start and end, in
-        /// time order, each once.
+        /// Writes the first file's header, with the first and last epoch kept as its TIME OF FIRST
+        /// OBS and TIME OF LAST OBS, then every epoch of the files between start and end, in time
+        /// order, each once.
         /// </summary>
         public bool TrimMergeFiles(List<string> files, string outputFileName, DateTime startTime, DateTime endTime)
         {
@@ -68,6 +70,10 @@ namespace RinexTool
                             epochs.Add(time, record);
                     }
                 }
+                if (epochs.Count > 0)
+                    for (int index = 0; index < header.Count; index++)
+                        if (Label(header[index]) == "TIME OF FIRST OBS" || Label(header[index]) == "TIME OF LAST OBS")
+                            header[index] = ObsTime(Label(header[index]) == "TIME OF FIRST OBS" ? epochs.Keys.First() : epochs.Keys.Last()) + header[index].Substring(43);
                 using (StreamWriter writer = new StreamWriter(outputFileName))
                 {
                     header.ForEach(writer.WriteLine);
@@ -80,6 +86,15 @@ namespace RinexTool
             {
                 return false;
             }
+        }
+
+        /// <summary>
+        /// The time in the first 43 columns of a TIME OF FIRST OBS line: 5I6, F13.7.
+        /// </summary>
+        private static string ObsTime(DateTime time)
+        {
+            return string.Format(CultureInfo.InvariantCulture, "{0,6}{1,6}{2,6}{3,6}{4,6}{5,13:0.0000000}", time.Year, time.Month,
+                time.Day, time.Hour, time.Minute, time.Second + time.Ticks % TimeSpan.TicksPerSecond / 1e7);
         }
 
         private static DateTime EpochTime(string line)
@@ -99,19 +114,31 @@ namespace RinexTool
     public class Nav
     {
         /// <summary>
-        /// Writes the first file's header and every navigation record of the files.
+        /// Writes the first file's header and every navigation record of the files once. A record
+        /// starts with the satellite and its time of clock in the first 22 columns; the lines that
+        /// go on with it start blank.
         /// </summary>
         public bool MergeFiles(List<string> files, string outputFileName)
         {
             try
             {
+                HashSet<string> written = new HashSet<string>();
                 using (StreamWriter writer = new StreamWriter(outputFileName))
                 {
+                    bool copying = true;
                     for (int file = 0; file < files.Count; file++)
                     {
                         List<string> lines = new List<string>(File.ReadAllLines(files[file]));
                         int body = BodyStart(lines);
-                        lines.GetRange(file == 0 ? 0 : body, lines.Count - (file == 0 ? 0 : body)).ForEach(writer.WriteLine);
+                        if (file == 0)
+                            lines.GetRange(0, body).ForEach(writer.WriteLine);
+                        foreach (string line in lines.GetRange(body, lines.Count - body))
+                        {
+                            if (line.Length > 0 && line.Substring(0, Math.Min(3, line.Length)).Trim().Length > 0)
+                                copying = written.Add(string.Join(" ", line.Substring(0, Math.Min(22, line.Length)).Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries)));
+                            if (copying)
+                                writer.WriteLine(line);
+                        }
                     }
                 }
                 return true;

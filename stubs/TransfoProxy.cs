@@ -1,5 +1,6 @@
 // Stand-in for the TransfoProxy assembly, outside code that can't be had: the coordinate system
-// calls of MapData and WebData, handing on to the NuGet package ProjNET.
+// calls of MapData and WebData, handing on to the NuGet package ProjNET, except for XYZ to
+// latitude, longitude and height, which ProjNET gives only to about 5 mm.
 using System;
 using ProjNet.CoordinateSystems;
 using ProjNet.CoordinateSystems.Transformations;
@@ -34,14 +35,25 @@ namespace TransfoProxy
     {
         private static readonly CoordinateTransformationFactory factory = new CoordinateTransformationFactory();
 
+        /// <summary>
+        /// On the WGS84 ellipsoid, the latitude iterated until it no longer changes.
+        /// </summary>
         public bool WgsToLgh(double x, double y, double z, ref double lat, ref double lon, ref double height)
         {
-            double[] result;
-            if (!Transform(GeocentricCoordinateSystem.WGS84, GeographicCoordinateSystem.WGS84, new double[] { x, y, z }, out result))
-                return false;
-            lon = result[0];
-            lat = result[1];
-            height = result[2];
+            const double a = 6378137, f = 1 / 298.257223563, e2 = f * (2 - f);
+            double p = Math.Sqrt(x * x + y * y), phi = Math.Atan2(z, p * (1 - e2)), previous, n;
+            int step = 0;
+            do
+            {
+                previous = phi;
+                n = a / Math.Sqrt(1 - e2 * Math.Sin(phi) * Math.Sin(phi));
+                phi = Math.Atan2(z + e2 * n * Math.Sin(phi), p);
+            }
+            while (Math.Abs(phi - previous) > 1e-15 && ++step < 100);
+            n = a / Math.Sqrt(1 - e2 * Math.Sin(phi) * Math.Sin(phi));
+            lat = phi * 180 / Math.PI;
+            lon = Math.Atan2(y, x) * 180 / Math.PI;
+            height = p * Math.Cos(phi) + z * Math.Sin(phi) - a * a / n;
             return true;
         }
 

@@ -31,6 +31,9 @@ namespace Tests
             }
             lines.Add(H("     2.11           OBSERVATION DATA    G (GPS)", "RINEX VERSION / TYPE"));
             lines.Add(H("     2    C1    L1", "# / TYPES OF OBSERV"));
+            foreach (DateTime t in new[] { first, last })
+                lines.Add(H(string.Format(CultureInfo.InvariantCulture, "{0,6}{1,6}{2,6}{3,6}{4,6}{5,13:0.0000000}     GPS",
+                    t.Year, t.Month, t.Day, t.Hour, t.Minute, (double)t.Second), t == first ? "TIME OF FIRST OBS" : "TIME OF LAST OBS"));
             lines.Add(H("", "END OF HEADER"));
             for (DateTime t = first; t <= last; t = t.AddSeconds(30))
             {
@@ -42,9 +45,12 @@ namespace Tests
             return lines;
         }
 
-        static List<string> Navigation(string record)
+        static List<string> Navigation(params string[] records)
         {
-            return new List<string> { H("     2.11           N: GPS NAV DATA", "RINEX VERSION / TYPE"), H("", "END OF HEADER"), record };
+            List<string> lines = new List<string> { H("     2.11           N: GPS NAV DATA", "RINEX VERSION / TYPE"), H("", "END OF HEADER") };
+            foreach (string record in records)
+                lines.AddRange(new[] { record, "    .100000000000D+01" });
+            return lines;
         }
 
         static void WriteGZip(string path, IEnumerable<string> lines)
@@ -183,6 +189,14 @@ namespace Tests
             WebReferenceStation station = Ange;
             station.HeightToARP = 1.5;
             WebReferenceStationNetwork network = LocalNetwork(WebRawDataFile.FormatType.CRINEX, station);
+            // Hourly navigation files, which both hold the record of 11:00.
+            WebRawDataFile navigation = network.Servers[0].Services[0].NavigationFile;
+            navigation.TimeSpan = 60;
+            navigation.FileName = "brdc[ddd][h].[yy]n";
+            navigation.RemotePath = "/[yyyy]/[ddd]/brdc[ddd][h].[yy]n.Z";
+            string[] records = { " 1 20  6 15 10  0  0.0", " 1 20  6 15 11  0  0.0", " 2 20  6 15 11  0  0.0", " 1 20  6 15 12  0  0.0" };
+            WriteGZip(Path.Combine(network.Servers[0].Host, "2020", "167", "brdc167k.20n.Z"), Navigation(records[0], records[1], records[2]));
+            WriteGZip(Path.Combine(network.Servers[0].Host, "2020", "167", "brdc167l.20n.Z"), Navigation(records[1], records[3]));
             string target = Temp.Folder();
             MCoordSystemEx coordSystem = new MCoordSystemEx();
             WebRawDataManager manager = new WebRawDataManager(network, coordSystem, target);
@@ -198,17 +212,43 @@ namespace Tests
             Assert.Equal(Path.Combine(target, "ange1671.20o"), output.FileName);
             Assert.True(File.Exists(Path.Combine(target, "ange1671.20n")));
             Assert.False(File.Exists(Path.Combine(target, "ange1671.20g")));
-            Assert.Equal(Navigation("G01 record"), File.ReadAllLines(Path.Combine(target, "ange1671.20n")));
-            // Both hourly files, trimmed to 10:45 - 11:35 (five 30 s epochs of margin), each epoch once.
+            Assert.Equal(Navigation(records), File.ReadAllLines(Path.Combine(target, "ange1671.20n")));
+            // Both hourly files, trimmed to 10:45 - 11:35 (five 30 s epochs of margin), each epoch
+            // once, and the header's first and last epoch with them.
             Assert.Equal(Observations(Day.AddMinutes(645), Day.AddMinutes(695), false), File.ReadAllLines(output.FileName));
-            Assert.Equal(new[] { "Downloading ange167k.20o.gz", "Downloading ange167l.20o.gz", "Downloading brdc1670.20n.Z",
-                "Decompressing brdc1670.20n.Z", "Downloading brdc1670.20g.Z" }, downloads);
+            Assert.Equal(new[] { "Downloading ange167k.20o.gz", "Downloading ange167l.20o.gz", "Downloading brdc167k.20n.Z",
+                "Decompressing brdc167k.20n.Z", "Downloading brdc167l.20n.Z", "Decompressing brdc167l.20n.Z", "Downloading brdc1670.20g.Z" }, downloads);
             Assert.Equal(new[] { "Merging Observation", "Merging Navigation", "Merging Navigation", "Copying Observation", "Copying Navigation" }, renders);
 
-            double lat = 0, lon = 0, height = 0, raisedHeight = 0;
+            double lat = 0, lon = 0, height = 0, raisedLat = 0, raisedHeight = 0, x = 0, y = 0, z = 0;
             Assert.True(coordSystem.WgsToLgh(station.X, station.Y, station.Z, ref lat, ref lon, ref height));
-            Assert.True(coordSystem.WgsToLgh(output.Position.x, output.Position.y, output.Position.z, ref lat, ref lon, ref raisedHeight));
-            Assert.InRange(raisedHeight - height, 1.49, 1.51);
+            Assert.True(coordSystem.LghToWgs(lat, lon, height, ref x, ref y, ref z));
+            Assert.Equal(new[] { station.X, station.Y, station.Z }, new[] { x, y, z }, new Within(1e-4));
+            Assert.True(coordSystem.WgsToLgh(output.Position.x, output.Position.y, output.Position.z, ref raisedLat, ref lon, ref raisedHeight));
+            Assert.Equal(1.5, raisedHeight - height, new Within(1e-4));
+            Assert.Equal(lat, raisedLat, new Within(1e-9));
+
+            // A cancel while the last station downloads leaves no output file.
+            network = LocalNetwork(WebRawDataFile.FormatType.RINEX, Ange, Renn);
+            manager = new WebRawDataManager(network, coordSystem, Temp.Folder());
+            manager.AddSubmittedObservation(Near(Ange, "a", 610, 640));
+            manager.AddSubmittedObservation(Near(Renn, "b", 610, 640));
+            manager.Search();
+            string last = manager.MatchingStations[1].Name;
+            bool cancel = false;
+            manager.DownloadingFile += status => status.Cancel = cancel = cancel || Path.GetFileName(status.FileName).StartsWith(last);
+            manager.RenderingFile += status => status.Cancel = cancel;
+            manager.Download();
+            Assert.True(cancel);
+            Assert.Equal(0, manager.OutputFiles.Count);
+        }
+
+        class Within : IEqualityComparer<double>
+        {
+            readonly double tolerance;
+            public Within(double tolerance) { this.tolerance = tolerance; }
+            public bool Equals(double a, double b) { return Math.Abs(a - b) <= tolerance; }
+            public int GetHashCode(double value) { return 0; }
         }
 
         [Fact]

@@ -489,18 +489,18 @@ namespace WebData
             Cancelled = false;
             foreach (WebRawDataStation station in SelectedStations)
             {
+                downloadedFiles = DownloadStationData(station);
+                foreach (WebRawDataOutputFile file in downloadedFiles)
+                {
+                    outputFiles.Add(file);
+                }
+
                 // On a cancel, every output file collected in this call is discarded, so callers
                 // never see a partial set. Files already written to targetFolder remain on disk.
                 if (Cancelled)
                 {
                     outputFiles.Clear();
                     return;
-                }
-
-                downloadedFiles = DownloadStationData(station);
-                foreach (WebRawDataOutputFile file in downloadedFiles)
-                {
-                    outputFiles.Add(file);
                 }
             }
         }
