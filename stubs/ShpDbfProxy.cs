@@ -293,8 +293,9 @@ namespace ShpDbfProxy
             List<Geometry> read = new List<Geometry>();
             try
             {
-                List<bool> measured = ReadMeasured();
-                using (Stream stream = File.OpenRead(filePath))
+                byte[] bytes = File.ReadAllBytes(filePath);
+                List<bool> measured = ReadMeasured(bytes);
+                using (Stream stream = new MemoryStream(bytes))
                 using (ShpReader reader = Shp.OpenRead(stream))
                 {
                     type = (ShapefileTypeEnum)reader.ShapeType;
@@ -319,13 +320,12 @@ namespace ShpDbfProxy
         }
 
         /// <summary>
-        /// Whether each record of the file holds M values. Z and M records may leave them out, and
-        /// NetTopologySuite then gives the record M values from the bytes before them.
+        /// Whether each record of the file's bytes holds M values. Z and M records may leave them
+        /// out, and NetTopologySuite then gives the record M values from the bytes before them.
         /// </summary>
-        private List<bool> ReadMeasured()
+        private static List<bool> ReadMeasured(byte[] bytes)
         {
             List<bool> measured = new List<bool>();
-            byte[] bytes = File.ReadAllBytes(filePath);
             for (int at = 100; at + 12 <= bytes.Length; )
             {
                 int length = 2 * ((bytes[at + 4] << 24) | (bytes[at + 5] << 16) | (bytes[at + 6] << 8) | bytes[at + 7]);
