@@ -34,6 +34,15 @@ namespace Tests
         }
     }
 
+    /// <summary>Doubles that differ by less than the tolerance.</summary>
+    class Within : System.Collections.Generic.IEqualityComparer<double>
+    {
+        readonly double tolerance;
+        public Within(double tolerance) { this.tolerance = tolerance; }
+        public bool Equals(double a, double b) { return Math.Abs(a - b) < tolerance; }
+        public int GetHashCode(double value) { return 0; }
+    }
+
     public class GnssTests
     {
         [Fact]

@@ -197,7 +197,7 @@ namespace Tests
             ShapeStorage storage = NewPointFile(Path.Combine(folder, "edit.shp"));
             double min = 0, max = 0;
             storage.GetAttributeMinMaxValues(1, ref min, ref max);
-            Assert.Equal(new[] { -9999.99, 9999.99 }, new[] { min, max }, new Close());
+            Assert.Equal(new[] { -9999.99, 9999.99 }, new[] { min, max }, new Within(1e-9));
             Assert.Equal(2, storage.GetAttributePrecision(1));
             Assert.Equal(20, storage.GetAttributeMaxTextLength(0));
             storage.AddPoint(1, 1, Attributes("A", 1, false, new DateTime(2001, 1, 1)));
@@ -231,12 +231,6 @@ namespace Tests
             Assert.False(new ShapeStorage(Path.Combine(folder, "missing.shp")).Open());
             similar.Close();
             storage.Close();
-        }
-
-        class Close : System.Collections.Generic.IEqualityComparer<double>
-        {
-            public bool Equals(double a, double b) { return Math.Abs(a - b) < 1e-9; }
-            public int GetHashCode(double value) { return 0; }
         }
 
         static string WriteRaster(string folder, bool geoReferenced)
@@ -310,7 +304,7 @@ namespace Tests
                 Assert.False(MapLayer.AreCoincidingPoints(1, 1, 1.002, 1));
                 double x = 1000, y = 2000, z = 10;
                 MapLayer.ApplyOffset(ref x, ref y, ref z, 100, 90, 2);
-                Assert.Equal(new[] { 1100.0, 2000, 8 }, new[] { x, y, z }, new Close());
+                Assert.Equal(new[] { 1100.0, 2000, 8 }, new[] { x, y, z }, new Within(1e-9));
 
                 MapLayer.isLatLon = true;
                 Assert.Equal(6371e3 * Math.PI / 180, MapLayer.GetDistance(5, 45, 5, 46), 6);
@@ -326,13 +320,13 @@ namespace Tests
                 using (Graphics graphics = Graphics.FromImage(screen))
                     new VectorLayer().Draw(graphics, new Rectangle(0, 0, 200, 100), 0.34 / 1280 * 2, 500, 300);
                 MapRectangle area = MapLayer.DisplayArea;
-                Assert.Equal(new[] { 450.0, 275, 550, 325 }, new[] { area.XMin, area.YMin, area.XMax, area.YMax }, new Close());
+                Assert.Equal(new[] { 450.0, 275, 550, 325 }, new[] { area.XMin, area.YMin, area.XMax, area.YMax }, new Within(1e-9));
                 Point pixel = new Point();
                 MapLayer.LayerToScreen(new MapPoint { x = 460, y = 320 }, ref pixel);
                 Assert.Equal(new Point(20, 10), pixel);
                 MapPoint back = new MapPoint();
                 MapLayer.ScreenToLayer(pixel, ref back);
-                Assert.Equal(new[] { 460.0, 320 }, new[] { back.x, back.y }, new Close());
+                Assert.Equal(new[] { 460.0, 320 }, new[] { back.x, back.y }, new Within(1e-9));
             }
             finally
             {

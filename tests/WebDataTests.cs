@@ -243,14 +243,6 @@ namespace Tests
             Assert.Equal(0, manager.OutputFiles.Count);
         }
 
-        class Within : IEqualityComparer<double>
-        {
-            readonly double tolerance;
-            public Within(double tolerance) { this.tolerance = tolerance; }
-            public bool Equals(double a, double b) { return Math.Abs(a - b) <= tolerance; }
-            public int GetHashCode(double value) { return 0; }
-        }
-
         [Fact]
         public void SubstituteFillsEveryPlaceholder()
         {
