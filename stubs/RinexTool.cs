@@ -70,10 +70,12 @@ namespace RinexTool
                             epochs.Add(time, record);
                     }
                 }
-                if (epochs.Count > 0)
-                    for (int index = 0; index < header.Count; index++)
-                        if (Label(header[index]) == "TIME OF FIRST OBS" || Label(header[index]) == "TIME OF LAST OBS")
-                            header[index] = ObsTime(Label(header[index]) == "TIME OF FIRST OBS" ? epochs.Keys.First() : epochs.Keys.Last()) + header[index].Substring(43);
+                for (int index = 0; index < header.Count && epochs.Count > 0; index++)
+                {
+                    string label = Label(header[index]);
+                    if (label == "TIME OF FIRST OBS" || label == "TIME OF LAST OBS")
+                        header[index] = ObsTime(label == "TIME OF FIRST OBS" ? epochs.Keys.First() : epochs.Keys.Last()) + header[index].Substring(43);
+                }
                 using (StreamWriter writer = new StreamWriter(outputFileName))
                 {
                     header.ForEach(writer.WriteLine);
