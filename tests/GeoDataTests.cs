@@ -148,7 +148,10 @@ namespace Tests
                 "--Note: end of job");
             Collector collector = new Collector();
             CarlsonRw5Parser parser = new CarlsonRw5Parser(collector, file);
-            parser.Parse();
+            CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+            // A decimal comma culture changes no number read.
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("fr-FR");
+            try { parser.Parse(); } finally { Thread.CurrentThread.CurrentCulture = culture; }
 
             Assert.True(parser.Got);
             Assert.Equal("5.07 beta", parser.Version);
@@ -198,6 +201,14 @@ namespace Tests
             Assert.Equal(40.001, third.LATITUDE_WGS84);
             Assert.Null(third.HRMS);
             Assert.Null(third.SATELLITES);
+
+            // A readings group on the last lines of the file ends the last point.
+            file = WriteFile("FAST Survey Version 5", "GPS,PN1,LA40.000000,LN-105.000000,EL1600.000,--",
+                "--2 Valid Readings out of 2 Readings", "--2 Fixed Readings out of 2");
+            parser = new CarlsonRw5Parser(collector = new Collector(), file);
+            parser.Parse();
+            Assert.Empty(parser.ErrorLines);
+            Assert.Equal(2, collector.Points.Single().KnownAttributes.READINGS_FIXED);
         }
 
         [Fact]
@@ -257,6 +268,13 @@ namespace Tests
             Assert.Equal(new[] { "000000.00", "000000.50", "000001.00", "000001.50", "000002.00" },
                 builder.Result.Select(row => "00" + row.Split(',')[1].Substring(2)));
             Assert.Equal("$GPGGA,100000.50,,,,,,,,,,,,,", builder.Result[1]);
+
+            // 0.6 s at 5 Hz is four epochs.
+            builder = new NmeaBuilder(null, false, NmeaBuilder.NmeaFormatEnum.formatGGA);
+            first.KnownAttributes.DATA_FREQUENCY = 5;
+            first.KnownAttributes.SPAN = TimeSpan.FromSeconds(0.6);
+            builder.BuildPoint(null, 0, first);
+            Assert.Equal(4, builder.Result.Count);
         }
 
         [Fact]

@@ -1085,15 +1085,15 @@ namespace GeoDataConverter
 				this.got = true;
 
 				// Reads the "N Fixed/Float/DGPS Readings out of M" rows that follow the summary.
-				// The loop stops on the first row that does not match, and rowNum is stepped back
-				// so that row is decoded on the next pass. Unknown kinds are skipped, but the loop
-				// still goes on past them.
+				// The loop stops on the first row that does not match, or at the end of the file,
+				// and rowNum is stepped back so that row is decoded on the next pass. Unknown kinds
+				// are skipped, but the loop still goes on past them.
 				do
 				{
 					++rowNum;
 
 					reg = new Regex("^--([^ ]\\d*) (.+) Readings out of (\\d+)");
-					m = reg.Match(rows[rowNum]);
+					m = rowNum < rows.Count ? reg.Match(rows[rowNum]) : Match.Empty;
 
 					if (m.Success)
 					{
@@ -1268,10 +1268,8 @@ namespace GeoDataConverter
 					if (northAvgParams == null)
 						northAvgParams = new AverageParams();
 
-					// These parses use the current culture, unlike the invariant culture used
-					// elsewhere.
-					northAvgParams.Min = double.Parse(m.Groups[1].Value);
-					northAvgParams.Max = double.Parse(m.Groups[2].Value);
+					northAvgParams.Min = double.Parse(m.Groups[1].Value, CultureInfo.InvariantCulture);
+					northAvgParams.Max = double.Parse(m.Groups[2].Value, CultureInfo.InvariantCulture);
 
 					got = true;
 				}
@@ -1284,8 +1282,8 @@ namespace GeoDataConverter
 						if (northAvgParams == null)
 							northAvgParams = new AverageParams();
 
-						northAvgParams.Average = double.Parse(m.Groups[1].Value);
-						northAvgParams.Sd = double.Parse(m.Groups[2].Value);
+						northAvgParams.Average = double.Parse(m.Groups[1].Value, CultureInfo.InvariantCulture);
+						northAvgParams.Sd = double.Parse(m.Groups[2].Value, CultureInfo.InvariantCulture);
 
 						got = true;
 					}
@@ -1316,8 +1314,8 @@ namespace GeoDataConverter
 					if (eastAvgParams == null)
 						eastAvgParams = new AverageParams();
 
-					eastAvgParams.Min = double.Parse(m.Groups[1].Value);
-					eastAvgParams.Max = double.Parse(m.Groups[2].Value);
+					eastAvgParams.Min = double.Parse(m.Groups[1].Value, CultureInfo.InvariantCulture);
+					eastAvgParams.Max = double.Parse(m.Groups[2].Value, CultureInfo.InvariantCulture);
 
 					got = true;
 				}
@@ -1330,8 +1328,8 @@ namespace GeoDataConverter
 						if (eastAvgParams == null)
 							eastAvgParams = new AverageParams();
 
-						eastAvgParams.Average = double.Parse(m.Groups[1].Value);
-						eastAvgParams.Sd = double.Parse(m.Groups[2].Value);
+						eastAvgParams.Average = double.Parse(m.Groups[1].Value, CultureInfo.InvariantCulture);
+						eastAvgParams.Sd = double.Parse(m.Groups[2].Value, CultureInfo.InvariantCulture);
 
 						got = true;
 					}
@@ -1362,8 +1360,8 @@ namespace GeoDataConverter
 					if (elevationAvgParams == null)
 						elevationAvgParams = new AverageParams();
 
-					elevationAvgParams.Min = double.Parse(m.Groups[1].Value);
-					elevationAvgParams.Max = double.Parse(m.Groups[2].Value);
+					elevationAvgParams.Min = double.Parse(m.Groups[1].Value, CultureInfo.InvariantCulture);
+					elevationAvgParams.Max = double.Parse(m.Groups[2].Value, CultureInfo.InvariantCulture);
 
 					got = true;
 				}
@@ -1376,8 +1374,8 @@ namespace GeoDataConverter
 						if (elevationAvgParams == null)
 							elevationAvgParams = new AverageParams();
 
-						elevationAvgParams.Average = double.Parse(m.Groups[1].Value);
-						elevationAvgParams.Sd = double.Parse(m.Groups[2].Value);
+						elevationAvgParams.Average = double.Parse(m.Groups[1].Value, CultureInfo.InvariantCulture);
+						elevationAvgParams.Sd = double.Parse(m.Groups[2].Value, CultureInfo.InvariantCulture);
 
 						got = true;
 					}

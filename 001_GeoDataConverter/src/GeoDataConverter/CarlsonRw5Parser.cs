@@ -504,10 +504,10 @@ namespace GeoDataConverter
                     // piece. "FAST Survey Version x y" gives fields[3] = "x y", so the version
                     // string keeps its inner spaces.
                     fields = rows[fileRow].Split(new char[] { ' ' }, 4);
-                    got = fields[0].Contains("FAST") && fields[1].Contains("Survey");
-                    if (got && fields[2].Contains("Version"))
+                    got = fields.Length > 2 && fields[0].Contains("FAST") && fields[1].Contains("Survey") && fields[2].Contains("Version");
+                    if (got)
                     {
-                        version = fields[3];
+                        version = fields.Length > 3 ? fields[3] : "";
                         // Moves past the header row so the check below asks whether any line
                         // follows it.
                         fileRow++;

@@ -218,7 +218,7 @@ namespace GeoDataConverter
 			}
 			if (point.KnownAttributes.SPAN != null && 0 < point.KnownAttributes.SPAN.Value.TotalSeconds)
 			{
-				epochCount = (int)(point.KnownAttributes.SPAN.Value.TotalSeconds / rate) + 1;
+				epochCount = (int)(point.KnownAttributes.SPAN.Value.TotalSeconds / rate + 1e-9) + 1;
 			}
 			else
 			{

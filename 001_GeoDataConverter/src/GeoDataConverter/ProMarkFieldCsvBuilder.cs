@@ -14,10 +14,10 @@ namespace GeoDataConverter
         private bool geographic;
 
         /// <summary>
-        /// Thirty columns are written, but the header names only 29. The last default column
-        /// appends no separator, so a row has 29 fields.
+        /// The 29 columns of the header are written. The last default column appends no
+        /// separator, so a row has 29 fields.
         /// </summary>
-        private int numberOfColumns = 30;
+        private int numberOfColumns = 29;
 
         public ProMarkFieldCsvBuilder(string wkt, bool geographic)
         {
