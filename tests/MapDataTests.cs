@@ -318,7 +318,11 @@ namespace Tests
 
                 using (Bitmap screen = new Bitmap(10, 10))
                 using (Graphics graphics = Graphics.FromImage(screen))
+                {
+                    // A window resized at the same center and scale gets its own extent.
+                    new VectorLayer().Draw(graphics, new Rectangle(0, 0, 400, 100), 0.34 / 1280 * 2, 500, 300);
                     new VectorLayer().Draw(graphics, new Rectangle(0, 0, 200, 100), 0.34 / 1280 * 2, 500, 300);
+                }
                 MapRectangle area = MapLayer.DisplayArea;
                 Assert.Equal(new[] { 450.0, 275, 550, 325 }, new[] { area.XMin, area.YMin, area.XMax, area.YMax }, new Within(1e-9));
                 Point pixel = new Point();

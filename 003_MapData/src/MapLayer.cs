@@ -40,7 +40,8 @@ namespace MapData
 		{
             // The parameters are static and shared by all layers, so this early return skips the
             // device query when the view is unchanged.
-            if (xCenter == xCenterLast && yCenter == yCenterLast && scale == scaleLast)
+            if (xCenter == xCenterLast && yCenter == yCenterLast && scale == scaleLast && clientRect == clientRectLast
+                && isLatLon == isLatLonLast && unitsToMeters == unitsToMetersLast)
                 return;
 
             // Compute transformation parameters
@@ -83,6 +84,9 @@ namespace MapData
             xCenterLast = xCenter;
             yCenterLast = yCenter;
             scaleLast = scale;
+            clientRectLast = clientRect;
+            isLatLonLast = isLatLon;
+            unitsToMetersLast = unitsToMeters;
         }
 
         public void Draw(Graphics graph, Rectangle clientRect, double scale,
@@ -455,7 +459,9 @@ namespace MapData
         public static double unitsToMeters = 1.0;
 
         // current transformation parameters
-        protected static double xCenterLast = 0.0, yCenterLast = 0.0, scaleLast = 0.0;
+        protected static double xCenterLast = 0.0, yCenterLast = 0.0, scaleLast = 0.0, unitsToMetersLast = 0.0;
+        protected static Rectangle clientRectLast;
+        protected static bool isLatLonLast;
 
         protected static double xMin = 0.0, xMax = 0.0, yMin = 0.0, yMax = 0.0,
 			xLayerToScreen = 0.0, yLayerToScreen = 0.0;

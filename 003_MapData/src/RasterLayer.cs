@@ -94,8 +94,7 @@ namespace MapData
                 // While the image has not been read yet, its footprint is shown as a filled black
                 // rectangle.
                 graph.DrawRectangle(Pens.Black, dRect);
-                // The brush is created on every draw.
-                graph.FillRectangle(new SolidBrush(Color.Black), dRect);
+                graph.FillRectangle(Brushes.Black, dRect);
             }
 		}
 

@@ -557,20 +557,18 @@ namespace MapData
         /// <returns>False on error (wrong type or index).</returns>
         public bool DeleteFeature(int index)
         {
+            bool ret = false;
+
             // must close / reopen
             shpFile.Close();
             dBase.Close();
 
-            // If either open fails, the deletion is skipped but true is still returned as long as
-            // the reopen below succeeds.
+            // If either open fails, the deletion is skipped and false is returned.
             if (shpFile.Open(false) && dBase.Open(false))
             {
-                // The shape record is removed first. If the dbf delete then fails, the method
-                // returns early and leaves both files closed, because the close and reopen below
-                // are skipped.
-                if (shpFile.DeleteRecord(index) == false ||
-                    dBase.DeleteRecord(index) == false)
-                    return false;
+                // The shape record is removed first, and the dbf record only if that succeeded.
+                // Either way the files are closed and reopened below.
+                ret = shpFile.DeleteRecord(index) && dBase.DeleteRecord(index);
             }
 
             shpFile.Close();
@@ -579,7 +577,7 @@ namespace MapData
             if (Open() == false)
                 return false;
 
-            return true;
+            return ret;
         }
         
         /// <summary>
@@ -698,9 +696,8 @@ namespace MapData
 
                     // SetAttributes(attributes) writes to the dbf's current record, which
                     // AddRecord is relied on to leave at the new row. If AddRecord fails, ret
-                    // stays true even though no attributes were stored.
-                    if (dBase.AddRecord() == true)
-                        ret = SetAttributes(attributes);
+                    // is false.
+                    ret = dBase.AddRecord() && SetAttributes(attributes);
                 }
             }
 
@@ -769,9 +766,8 @@ namespace MapData
                     shpFile.SetExtent(rect, false);
 
                     // Same order as AddPoint: the attribute row is appended only after the shape
-                    // is inserted. A failed AddRecord still leaves ret true.
-                    if (dBase.AddRecord() == true)
-                        ret = SetAttributes(attributes);
+                    // is inserted. A failed AddRecord leaves ret false.
+                    ret = dBase.AddRecord() && SetAttributes(attributes);
                 }
             }
 
