@@ -258,8 +258,14 @@ namespace Tests
             File.WriteAllLines(Path.Combine(server, "data.txt"), content);
             WriteGZip(Path.Combine(server, "data.txt.gz"), content);
             WriteGZip(Path.Combine(server, "data.txt.Z"), content);
+            File.WriteAllText(Path.Combine(server, "bad.txt.gz"), "not gzip data");
             using (ZipArchive zip = ZipFile.Open(Path.Combine(server, "data.zip"), ZipArchiveMode.Create))
+            {
+                // A folder entry, and a file in a folder that has no entry.
+                zip.CreateEntry("folder/");
                 zip.CreateEntryFromFile(Path.Combine(server, "data.txt"), "zipped.txt");
+                zip.CreateEntryFromFile(Path.Combine(server, "data.txt"), "sub/zipped.txt");
+            }
 
             WebFileClient client = new WebFileClient();
             List<long> progress = new List<long>();
@@ -271,6 +277,9 @@ namespace Tests
             Assert.Equal(content, File.ReadAllLines(Path.Combine(local, "plain.txt")));
             Assert.Equal(info.fileSize, progress.Last());
 
+            // A download that fails part way leaves its target free for the next one.
+            Assert.Equal(WebFileClient.StatusCode.Failed, client.DownloadFile(new WebFileInfo("file://" + server + "/bad.txt.gz"), Path.Combine(local, "bad.txt.gz"),
+                WebFileDecompression.Create(WebFileDecompression.CompressionType.GZip, local, "gzip.txt")));
             foreach (var download in new[] {
                 new { File = "data.txt.gz", Decompression = WebFileDecompression.Create(WebFileDecompression.CompressionType.GZip, local, "gzip.txt"), Result = "gzip.txt" },
                 new { File = "data.txt.Z", Decompression = WebFileDecompression.Create(WebFileDecompression.CompressionType.TarZ, local, "tarz.txt"), Result = "tarz.txt" },
@@ -279,6 +288,7 @@ namespace Tests
                 Assert.Equal(WebFileClient.StatusCode.Sucessful, client.DownloadFile(new WebFileInfo("file://" + server + "/" + download.File), Path.Combine(local, download.File), download.Decompression));
                 Assert.Equal(content, File.ReadAllLines(Path.Combine(local, download.Result)));
             }
+            Assert.Equal(content, File.ReadAllLines(Path.Combine(local, "sub", "zipped.txt")));
 
             List<string> errors = new List<string>();
             client.DownloadingFileError += status => errors.Add(status.Code.ToString());

@@ -191,6 +191,9 @@ namespace WebData
 		public StatusCode DownloadFile(WebFileInfo fileInfo, string downloadedFileName, WebFileDecompression decompression)
 		{
 			StatusCode statusCode = StatusCode.Failed;
+			WebResponse resp = null;
+			BinaryReader reader = null;
+			BinaryWriter writer = null;
 			try //to open source file
 			{
 				//open web stream
@@ -204,17 +207,17 @@ namespace WebData
                 {
                     req.Credentials = new NetworkCredential(Login, Password);
                 }
-				WebResponse  resp   = req.GetResponse();
+				resp   = req.GetResponse();
 				Stream       stream = resp.GetResponseStream();
 				// In StreamToStream mode the web stream is decompressed on the fly and the writer
 				// targets the decompression's own file; otherwise the raw bytes go to
 				// downloadedFileName and are decompressed afterwards.
-				BinaryReader reader = new BinaryReader(decompression.StreamingMode == WebFileDecompression.StreamingType.StreamToStream
+				reader = new BinaryReader(decompression.StreamingMode == WebFileDecompression.StreamingType.StreamToStream
                                                     ? decompression.GetDecompressedStream(stream)
 													: stream);
 
 				//open target file
-				BinaryWriter writer = new BinaryWriter(decompression.StreamingMode == WebFileDecompression.StreamingType.StreamToStream
+				writer = new BinaryWriter(decompression.StreamingMode == WebFileDecompression.StreamingType.StreamToStream
                                                     ? decompression.WritingStream
                                                     : File.Open(downloadedFileName, FileMode.Create));
 				statusCode = DoDownloadFile(fileInfo, reader, writer);
@@ -231,6 +234,13 @@ namespace WebData
 			catch (Exception)
 			{
 				statusCode = StatusCode.Failed;
+				// A failure part way leaves no file, reader or response open.
+				if (writer != null)
+					writer.Close();
+				if (reader != null)
+					reader.Close();
+				if (resp != null)
+					resp.Close();
 			}
 
 			if (statusCode != StatusCode.Sucessful)
@@ -261,6 +271,8 @@ namespace WebData
 		private StatusCode DecompressFile(WebFileInfo fileInfo, string downloadedFileName, WebFileDecompression decompression)
 		{
 			StatusCode statusCode = StatusCode.Failed;
+			BinaryReader reader = null;
+			BinaryWriter writer = null;
 			try
 			{
 				switch (decompression.StreamingMode)
@@ -271,8 +283,8 @@ namespace WebData
                     
                     case WebFileDecompression.StreamingType.FileToStream:
 					{
-						BinaryReader reader = new BinaryReader(decompression.GetDecompressedStream(downloadedFileName));
-						BinaryWriter writer = new BinaryWriter(decompression.WritingStream);
+						reader = new BinaryReader(decompression.GetDecompressedStream(downloadedFileName));
+						writer = new BinaryWriter(decompression.WritingStream);
 						statusCode = DoDecompressFile(downloadedFileName, fileInfo.fileSize, reader, writer);
 						writer.Close();
 						reader.Close();
@@ -289,6 +301,10 @@ namespace WebData
 			}
 			catch (Exception)
 			{
+				if (writer != null)
+					writer.Close();
+				if (reader != null)
+					reader.Close();
 				return StatusCode.Failed;
 			}
 

@@ -242,10 +242,13 @@ namespace WebData
                         {
                             continue;
                         }
-                        // Files that already exist are left unchanged rather than overwritten.
+                        // Files that already exist are left unchanged rather than overwritten. The
+                        // entry's folders are created first, and a folder entry has no file.
                         if (!File.Exists(p))
                         {
-                            e.ExtractToFile(p);
+                            Directory.CreateDirectory(Path.GetDirectoryName(p));
+                            if (e.Name != "")
+                                e.ExtractToFile(p);
                         }
                     }
                 }

@@ -487,6 +487,7 @@ namespace WebData
             WebRawDataOutputFileCollection downloadedFiles;
 
             Cancelled = false;
+            outputFiles.Clear();
             foreach (WebRawDataStation station in SelectedStations)
             {
                 downloadedFiles = DownloadStationData(station);
@@ -773,9 +774,9 @@ namespace WebData
                 queryingFileEvent(status);
             }
             // The handler may set status.Cancel, and copying it here is how the loops in Search
-            // and Download learn of the request. Because it is assigned rather than ORed, a later
-            // status without Cancel clears a cancel set earlier.
-            Cancelled = status.Cancel;  // Syncronize the cancel flag
+            // and Download learn of the request. It is ORed, so a later status without Cancel
+            // keeps a cancel set earlier.
+            Cancelled |= status.Cancel;  // Syncronize the cancel flag
         }
 
         protected void OnQueryingFileError(WebRawDataQueryFileStatus status)
@@ -792,7 +793,7 @@ namespace WebData
             {
                 findingStationEvent(status);
             }
-            Cancelled = status.Cancel;  // Syncronize the cancel flag
+            Cancelled |= status.Cancel;  // Syncronize the cancel flag
         }
 
         protected void OnDownloadingFile(WebFileDownloadStatus status)
@@ -801,7 +802,7 @@ namespace WebData
             {
                 downloadingFileEvent(status);
             }
-            Cancelled = status.Cancel;  // Syncronize the cancel flag
+            Cancelled |= status.Cancel;  // Syncronize the cancel flag
         }
 
         protected void OnDownloadingFileError(WebFileDownloadStatus status)
@@ -818,7 +819,7 @@ namespace WebData
             {
                 renderingFileEvent(status);
             }
-            Cancelled = status.Cancel;  // Syncronize the cancel flag
+            Cancelled |= status.Cancel;  // Syncronize the cancel flag
         }
 
         protected void OnRenderingFileError(WebRawDataRenderFileStatus status)

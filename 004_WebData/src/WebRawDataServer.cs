@@ -552,12 +552,12 @@ namespace WebData
 				// merge using rinex tool
 				
 				Nav navFile = new Nav();
-				result = navFile.MergeFiles(files, glonassNavigationFileName) ? WebRawDataQuery.StatusCode.Sucessful : WebRawDataQuery.StatusCode.Failed;
+				result = navFile.MergeFiles(files, glonassNavigationFileName) ? result : WebRawDataQuery.StatusCode.Failed;
 			}
 			else
 				glonassNavigationFileName = string.Empty;
-			// The returned status reflects only the last merge step that ran, so a navigation
-			// failure followed by a successful GLONASS merge returns success.
+			// A successful GLONASS merge keeps the navigation result, so a navigation failure
+			// still fails the whole step.
 			if (result != WebRawDataQuery.StatusCode.Sucessful)
 			{
 				this.OnRenderingFileError(new WebRawDataRenderFileStatus(WebRawDataRenderFileStatus.OperationStep.Merging, WebRawDataRenderFileStatus.DataType.Navigation, glonassNavigationFileName, WebRawDataRenderFileStatus.StatusCode.MergeFailed));

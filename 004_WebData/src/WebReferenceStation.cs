@@ -232,9 +232,7 @@ namespace WebData
 			if(obj is WebReferenceStationNearby)
 			{
 				WebReferenceStationNearby station = obj as WebReferenceStationNearby;
-				// Truncating to int makes stations less than one distance unit apart compare as
-				// equal, so their order after sorting is not defined.
-				return (int)(this.Distance - station.Distance);	
+				return this.Distance.CompareTo(station.Distance);
 			}
 			else
 				return 0;

@@ -76,9 +76,9 @@ namespace WebData
 				{
 					//Read xml config
 					XmlSerializer serializer = new XmlSerializer(typeof(WebReferenceStationCollection));
-					StreamReader reader = new StreamReader(file);
-					WebReferenceStationCollection network = (WebReferenceStationCollection) serializer.Deserialize(reader);
-					reader.Close();
+					WebReferenceStationCollection network;
+					using (StreamReader reader = new StreamReader(file))
+						network = (WebReferenceStationCollection) serializer.Deserialize(reader);
 
 					//Add station subsets to local collecction
 					string localFileName = Path.GetFileName(file);
@@ -100,16 +100,15 @@ namespace WebData
 				{
 					//Read xml config for web server
 					XmlSerializer serializer = new XmlSerializer(typeof(WebRawDataServer));
-					StreamReader reader = new StreamReader(file);
-					WebRawDataServer server = (WebRawDataServer) serializer.Deserialize(reader);
-					reader.Close();
+					WebRawDataServer server;
+					using (StreamReader reader = new StreamReader(file))
+						server = (WebRawDataServer) serializer.Deserialize(reader);
 
 					//Read xml config for WebService
 					string file2 = Path.Combine(folder, server.Name + WebReferenceStationNetwork.serviceFileExtension);
 					serializer = new XmlSerializer(typeof(WebRawDataServiceCollection));
-					reader = new StreamReader(file2);
-					server.Services = (WebRawDataServiceCollection) serializer.Deserialize(reader);
-					reader.Close();
+					using (StreamReader reader = new StreamReader(file2))
+						server.Services = (WebRawDataServiceCollection) serializer.Deserialize(reader);
 
 					this.Servers.Add(server);
 				}
@@ -138,9 +137,8 @@ namespace WebData
 					// a subset, are not written.
 					XmlSerializer serializer = new XmlSerializer(this.stations.GetType());
 					// Existing files with the same name are overwritten.
-					StreamWriter writer = new StreamWriter(Path.Combine(folder, subset.Key + WebReferenceStationNetwork.stationFileExtension));
-					serializer.Serialize(writer, subset.Value);
-					writer.Close();
+					using (StreamWriter writer = new StreamWriter(Path.Combine(folder, subset.Key + WebReferenceStationNetwork.stationFileExtension)))
+						serializer.Serialize(writer, subset.Value);
 				}
 
 				//Save servers
@@ -148,15 +146,13 @@ namespace WebData
 				{
 					//Store web station configuration
 					XmlSerializer serializer = new XmlSerializer(server.GetType());
-					StreamWriter writer = new StreamWriter(Path.Combine(folder, server.Name + WebReferenceStationNetwork.serverFileExtension));
-					serializer.Serialize(writer, server);
-					writer.Close();
+					using (StreamWriter writer = new StreamWriter(Path.Combine(folder, server.Name + WebReferenceStationNetwork.serverFileExtension)))
+						serializer.Serialize(writer, server);
 
 					//Store services
 					serializer = new XmlSerializer(server.Services.GetType());
-					writer = new StreamWriter(Path.Combine(folder, server.Name + WebReferenceStationNetwork.serviceFileExtension));
-					serializer.Serialize(writer, server.Services);
-					writer.Close();
+					using (StreamWriter writer = new StreamWriter(Path.Combine(folder, server.Name + WebReferenceStationNetwork.serviceFileExtension)))
+						serializer.Serialize(writer, server.Services);
 				}
 
 				return true;
