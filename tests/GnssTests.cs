@@ -57,6 +57,8 @@ namespace Tests
             Assert.Equal(1814, later.Week);
             Assert.Equal(7 * 86400.0, later - start);
             Assert.True(later > start && start < later && start == later - 7 * 86400.0 && start != later);
+            GpsTime none = null;
+            Assert.True(none == null && start != null && !(start == null) && !(none != null));
         }
 
         [Fact]
@@ -184,6 +186,10 @@ namespace Tests
             Assert.Null(loaded.Find("carq"));
             Assert.False(loaded.Load(file + ".missing"));
             Assert.Empty(loaded);
+            // A file that is not a list fails to load and stays free to be written.
+            File.WriteAllText(file, "not a list");
+            Assert.False(loaded.Load(file));
+            Assert.True(list.Save(file));
         }
 
         [Fact]
@@ -245,7 +251,8 @@ namespace Tests
             Assert.Equal(Record.Version, record.Item);
             Assert.True(record.ReadValues(out values));
             Assert.Equal(new object[] { 2.11, "", "O" }, values);
-            Assert.True(format.GetRecord(HeaderLine("  4264988.9850  -124149.1850  4725020.0790  12 1.500D+03", "APPROX POSITION XYZ"), out record));
+            // The line has its trailing blanks stripped.
+            Assert.True(format.GetRecord(HeaderLine("  4264988.9850  -124149.1850  4725020.0790  12 1.500D+03", "APPROX POSITION XYZ").TrimEnd(), out record));
             Assert.True(record.ReadValues(out values));
             Assert.Equal(new[] { 4264988.985, -124149.185, 4725020.079 }, (double[])values[0]);
             Assert.Equal(12, values[1]);

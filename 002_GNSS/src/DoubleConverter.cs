@@ -25,7 +25,7 @@ namespace GNSS
                 int? decimalPlaces = null ;
 
                 // If several DecimalPlaces attributes are present, the last one found wins.
-                if (context != null && context.PropertyDescriptor.Attributes != null)
+                if (context != null && context.PropertyDescriptor != null && context.PropertyDescriptor.Attributes != null)
                 {
                     foreach (Attribute attribute in context.PropertyDescriptor.Attributes)
                     {

@@ -31,9 +31,9 @@ namespace GNSS
             // 61 through 80.
             int startColumn = headerFirstColumn - 1;
             int length = headerLastColumn - startColumn;
-            // Substring throws ArgumentOutOfRangeException when the line is shorter than
-            // HeaderLastColumn, for example a 70-character line.
-            if (records.TryGetValue(line.Substring(startColumn, length).Trim(), out record))
+            // A line shorter than HeaderLastColumn, for example with its trailing blanks stripped,
+            // is padded with blanks first.
+            if (records.TryGetValue(line.PadRight(headerLastColumn).Substring(startColumn, length).Trim(), out record))
             {
                 // There is one record instance per label, so this overwrites the line kept from
                 // the previous match. Values must be read before the next line with the same

@@ -262,6 +262,8 @@ namespace GNSS
         /// <returns>Returns true id both times are equal.</returns>
         public static bool operator ==(GpsTime left, GpsTime right)
         {
+            if (ReferenceEquals(left, null) || ReferenceEquals(right, null))
+                return ReferenceEquals(left, right);
             return (left.Week == right.Week) && (left.Time == right.Time);
         }
 
@@ -272,6 +274,8 @@ namespace GNSS
         /// <param name="right">Second Time</param>
         public static bool operator !=(GpsTime left, GpsTime right)
         {
+            if (ReferenceEquals(left, null) || ReferenceEquals(right, null))
+                return !ReferenceEquals(left, right);
             return (left.Week != right.Week) || (left.Time != right.Time);
         }
 
@@ -405,6 +409,7 @@ namespace GNSS
                         Microsoft.Win32.RegistryHive.LocalMachine, Microsoft.Win32.RegistryView.Registry32);
 
                     Microsoft.Win32.RegistryKey brimetoKey = localKey.OpenSubKey(@"SOFTWARE\Brimeto\LeapSecondsConfiguration");
+                    localKey.Close();
                     if (brimetoKey != null)
                     {
                         String path = (string)brimetoKey.GetValue("LeapSecondsPath");

@@ -64,11 +64,11 @@ namespace GNSS
             info.CreateNoWindow = true;
             
 
-            // The output file is created before the process starts. It stays open until
+            // The output file is created once the process has started. It stays open until
             // GetCompletCode sees the end of the output.
-            myWriter = File.CreateText(myOutputFile);
             myProcess.StartInfo = info;
             myProcess.Start();
+            myWriter = File.CreateText(myOutputFile);
 
         }
 

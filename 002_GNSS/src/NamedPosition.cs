@@ -72,16 +72,17 @@ namespace GNSS
             {
                 XmlSerializer serializer = new XmlSerializer(this.GetType());
 
-                StreamReader reader = new StreamReader(xmlFilePath);
-
-                // A new list is deserialized and its items are copied in, because the serializer
-                // cannot fill this instance.
-                NamedPositionList list = (NamedPositionList)serializer.Deserialize(reader);
+                NamedPositionList list;
+                using (StreamReader reader = new StreamReader(xmlFilePath))
+                {
+                    // A new list is deserialized and its items are copied in, because the
+                    // serializer cannot fill this instance.
+                    list = (NamedPositionList)serializer.Deserialize(reader);
+                }
                 foreach (NamedPosition np in list)
                 {
                     this.Add(np);
                 }
-                reader.Close();
                 return true;
             }
             catch
@@ -101,10 +102,8 @@ namespace GNSS
                 // throwing.
                 XmlSerializer serializer = new XmlSerializer(this.GetType());
 
-                StreamWriter writer = new StreamWriter(xmlFilePath);
-
-                serializer.Serialize(writer, this);
-                writer.Close();
+                using (StreamWriter writer = new StreamWriter(xmlFilePath))
+                    serializer.Serialize(writer, this);
                 return true;
             }
             catch
