@@ -90,21 +90,21 @@ namespace GNSS
                 if (bIsLatLon)
                 {
                     //for lat/lon "paralellogram" between current and last point
-                    double f1 = 0.5 * (latY + last_area_latY);
-                    double f2 = lonX - last_area_lonX;
+                    double meanLat = 0.5 * (latY + last_area_latY);
+                    double deltaLon = lonX - last_area_lonX;
                     // Wraps the longitude step into [-π, π], so a segment from 179° to -179°
                     // counts as +2° rather than -358°.
-                    if (f2 < -PI)
+                    if (deltaLon < -PI)
                     {
-                        f2 += TWOPI;
+                        deltaLon += TWOPI;
                     }
-                    else if (f2 > PI)
+                    else if (deltaLon > PI)
                     {
-                        f2 -= TWOPI;
+                        deltaLon -= TWOPI;
                     }
                     // Running sum of mean latitude × Δlon in rad². The closing edge is added only
                     // into closed_area, never into this sum, so later steps extend the open path.
-                    open_area_radsq += f1 * f2;
+                    open_area_radsq += meanLat * deltaLon;
                     // Min and max both start at the first point's latitude, so one point can move
                     // only one of them.
                     if (latY < min_area_lat)
@@ -118,47 +118,47 @@ namespace GNSS
                     }
 
                     //Compute distance between current and last pt
-                    double f6 = System.Math.Cos(f1);
-                    double f8 = latY - last_area_latY;
+                    double cosMeanLat = System.Math.Cos(meanLat);
+                    double deltaLat = latY - last_area_latY;
                     // Flat-earth segment length, with Δlon scaled by the cosine of the mean
                     // latitude of the segment.
-                    open_perimeter += RAD2M * System.Math.Sqrt(f8 * f8 + f6 * f6 * f2 * f2);
+                    open_perimeter += RAD2M * System.Math.Sqrt(deltaLat * deltaLat + cosMeanLat * cosMeanLat * deltaLon * deltaLon);
 
                     // start - end pt closure distance
-                    f1 = 0.5 * (start_area_latY + latY);
-                    f6 = System.Math.Cos(f1);
-                    f2 = start_area_lonX - lonX;
-                    f8 = start_area_latY - latY;
-                    if (f2 < -PI)
+                    meanLat = 0.5 * (start_area_latY + latY);
+                    cosMeanLat = System.Math.Cos(meanLat);
+                    deltaLon = start_area_lonX - lonX;
+                    deltaLat = start_area_latY - latY;
+                    if (deltaLon < -PI)
                     {
-                        f2 += TWOPI;
+                        deltaLon += TWOPI;
                     }
-                    else if (f2 > PI)
+                    else if (deltaLon > PI)
                     {
-                        f2 -= TWOPI;
+                        deltaLon -= TWOPI;
                     }
                     // The whole area is scaled by the cosine of the middle of the latitude band
                     // seen so far.
-                    double f9 = System.Math.Cos((min_area_lat + max_area_lat) * 0.5);
+                    double cosMidBand = System.Math.Cos((min_area_lat + max_area_lat) * 0.5);
                     // The result is signed. A counterclockwise path, with east as x and north as
                     // y, gives a negative area here but a positive one in plane mode.
-                    closed_area = RAD2M * RAD2M * f9 * (open_area_radsq + f1 * f2);
-                    closure_dist = RAD2M * System.Math.Sqrt(f8 * f8 + f6 * f6 * f2 * f2);
+                    closed_area = RAD2M * RAD2M * cosMidBand * (open_area_radsq + meanLat * deltaLon);
+                    closure_dist = RAD2M * System.Math.Sqrt(deltaLat * deltaLat + cosMeanLat * cosMeanLat * deltaLon * deltaLon);
                     closed_perimeter = open_perimeter + closure_dist;
                 }
                 else
                 {
                     //Distance from current pt to start
-                    double d5 = lonX - start_area_lonX;
-                    double d6 = latY - start_area_latY;
+                    double dx = lonX - start_area_lonX;
+                    double dy = latY - start_area_latY;
                     // Closure is measured from the new point, before the perimeter is extended,
                     // and closed_perimeter then adds both.
-                    closure_dist = System.Math.Sqrt(d5 * d5 + d6 * d6);
+                    closure_dist = System.Math.Sqrt(dx * dx + dy * dy);
 
                     //Euler's theorem accumultion
                     sum_area_elements += last_area_lonX * latY - lonX * last_area_latY;
                     closed_area = sum_area_elements;
-                    if (System.Math.Abs(d5) > 1.0e-16 || System.Math.Abs(d6) > 1.0e-16)
+                    if (System.Math.Abs(dx) > 1.0e-16 || System.Math.Abs(dy) > 1.0e-16)
                     {
                         closed_area += lonX * start_area_latY - start_area_lonX * latY;
                     }
@@ -166,9 +166,9 @@ namespace GNSS
                     // 1.
                     closed_area *= 0.5;
                     //Distance between current and last pt
-                    d5 = lonX - last_area_lonX;
-                    d6 = latY - last_area_latY;
-                    open_perimeter += System.Math.Sqrt(d5 * d5 + d6 * d6);
+                    dx = lonX - last_area_lonX;
+                    dy = latY - last_area_latY;
+                    open_perimeter += System.Math.Sqrt(dx * dx + dy * dy);
                     closed_perimeter = open_perimeter + closure_dist;
                 }
             }
