@@ -46,8 +46,7 @@ namespace GNSS
                 {
                     NS = "S";
                 }
-                string output = string.Format("{0}° {1}' {2}\" {3}", degree, mm, ss, NS);
-                return output;
+                return string.Format("{0}° {1}' {2}\" {3}", degree, mm, ss, NS);
             }
             return base.ConvertTo(context, culture, value, destinationType);
         }

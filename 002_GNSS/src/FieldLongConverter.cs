@@ -46,8 +46,7 @@ namespace GNSS
                 {
                     EW = "W";
                 }
-                string output = string.Format("{0}° {1}' {2}\"{3}", degree, mm, ss, EW);
-                return output;
+                return string.Format("{0}° {1}' {2}\"{3}", degree, mm, ss, EW);
             }
             return base.ConvertTo(context, culture, value, destinationType);
         }

@@ -342,8 +342,7 @@ namespace GNSS
 
             if (obj is GpsTime)
             {
-                GpsTime tmp = obj as GpsTime;
-                return this == tmp;
+                return this == (GpsTime)obj;
             }
 
             return false;
