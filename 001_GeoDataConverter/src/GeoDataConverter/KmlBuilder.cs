@@ -6,22 +6,6 @@ namespace GeoDataConverter
 	using System.Net;
 	using System.Text;
 
-	using GeometryType = Kml.Data.GeometryType;
-	using KmlType = Kml.Data.KmlType;
-	using DocumentType = Kml.Data.DocumentType;
-	using FolderType = Kml.Data.FolderType;
-	using PointType = Kml.Data.PointType;
-	using LineStringType = Kml.Data.LineStringType;
-	using PolygonType = Kml.Data.PolygonType;
-	using boundaryType = Kml.Data.boundaryType;
-	using LinearRingType = Kml.Data.LinearRingType;
-	using StyleType = Kml.Data.StyleType;
-	using IconStyleType = Kml.Data.IconStyleType;
-	using IconStyleIconType = Kml.Data.IconStyleIconType;
-	using LineStyleType = Kml.Data.LineStyleType;
-	using PolyStyleType = Kml.Data.PolyStyleType;
-	using PlacemarkType = Kml.Data.PlacemarkType;
-
 	/// <summary>
 	/// 以KML格式生成数据
 	/// </summary>
