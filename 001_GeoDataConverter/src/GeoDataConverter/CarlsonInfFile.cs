@@ -204,7 +204,6 @@ namespace GeoDataConverter
         /// </summary>
         private bool FillDefaultValues()
         {
-            int i = 0;
             try
             {
                 // Greedy key group up to the first '=': "a=b=c" gives key "a", value "b=c". Key
@@ -216,7 +215,6 @@ namespace GeoDataConverter
                     Match matchEqual = rx.Match(str);
                     if (matchEqual.Success)
                     {
-                        i++;
                         SeparatorValue infoSep = new SeparatorValue('=', matchEqual.Groups[2].ToString());
                         dico.Add(matchEqual.Groups[1].ToString(), infoSep);
                     }
@@ -225,7 +223,6 @@ namespace GeoDataConverter
                         Match matchColon = ry.Match(str);
                         if(matchColon.Success)
                         {
-                            i++;
                             SeparatorValue infoSep = new SeparatorValue(':', matchColon.Groups[2].ToString());
                             dico.Add(matchColon.Groups[1].ToString(), infoSep);
                         }
@@ -235,7 +232,6 @@ namespace GeoDataConverter
                             // such line makes Add throw.
                             if (str.IndexOf(linearUnitArray[0]) != -1 || str.IndexOf(linearUnitArray[1]) != -1 || str.IndexOf(linearUnitArray[2]) != -1)
                             {
-                                i++;
                                 SeparatorValue infoSep = new SeparatorValue(null, str);
                                 dico.Add(Key_linearUnit, infoSep);
                             }
