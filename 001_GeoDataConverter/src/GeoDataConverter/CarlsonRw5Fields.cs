@@ -655,9 +655,9 @@ namespace GeoDataConverter
 				if (!m.Success)
 					return false;
 
-				string name = m.Groups[1].Value.ToString();
+				string name = m.Groups[1].Value;
 				double latitude = double.Parse(m.Groups[2].Value, CultureInfo.InvariantCulture);
-				double longtude = double.Parse(m.Groups[3].Value, CultureInfo.InvariantCulture);
+				double longitude = double.Parse(m.Groups[3].Value, CultureInfo.InvariantCulture);
 				double elevation = double.Parse(m.Groups[4].Value, CultureInfo.InvariantCulture);
 				double angle = double.Parse(m.Groups[5].Value, CultureInfo.InvariantCulture);
 				double distance = double.Parse(m.Groups[6].Value, CultureInfo.InvariantCulture);
@@ -725,7 +725,7 @@ namespace GeoDataConverter
 				Match m = reg.Match(rows[rowNum]);
 				if (!m.Success)
 					return false;
-				string direction = m.Groups[1].Value.ToString();
+				string direction = m.Groups[1].Value;
 				double elevation = double.Parse(m.Groups[2].Value, CultureInfo.InvariantCulture);
 
 				++rowNum;
@@ -881,8 +881,6 @@ namespace GeoDataConverter
 					int.Parse(m.Groups[4].Value, CultureInfo.InvariantCulture),
 					int.Parse(m.Groups[5].Value, CultureInfo.InvariantCulture),
 					int.Parse(m.Groups[6].Value, CultureInfo.InvariantCulture));
-
-				m.Groups[7].ToString().IndexOf("Average");
 			}
 			catch
 			{
@@ -907,7 +905,7 @@ namespace GeoDataConverter
 				if (!m.Success)
 					return false;
 
-				string baseName = m.Groups[1].Value.ToString();
+				string baseName = m.Groups[1].Value;
 				// An empty base point name is given the default "BP".
 				if (string.IsNullOrEmpty(baseName))
 					baseName = "BP";
@@ -1005,7 +1003,7 @@ namespace GeoDataConverter
 
 					hrms = double.Parse(m.Groups[1].Value, CultureInfo.InvariantCulture);
 					vrms = double.Parse(m.Groups[2].Value, CultureInfo.InvariantCulture);
-					string solutionStatus = m.Groups[3].Value.ToString();
+					string solutionStatus = m.Groups[3].Value;
 					// Any status text other than DGPS, FLOAT or FIXED is stored as NONE.
 					switch (solutionStatus)
 					{
@@ -1097,7 +1095,7 @@ namespace GeoDataConverter
 
 					if (m.Success)
 					{
-						switch (m.Groups[2].Value.ToString())
+						switch (m.Groups[2].Value)
 						{
 							case "Fixed":
 								readingsParams.FixedReadings = int.Parse(m.Groups[1].Value);

@@ -106,7 +106,7 @@ namespace GeoDataConverter
                     }
                     // Progress is the fraction of file rows consumed. For example, RowNum 50 of
                     // 200 rows gives 0.25.
-                    this.Progress = (float)rw5Fields.RowNum / (float)Rows.Count;
+                    this.Progress = (float)rw5Fields.RowNum / Rows.Count;
                     Feature feature = new Feature();
                     feature.KnownAttributes = new KnownAttributeSet();
                     // A point that fails to fill is skipped without raising rowNum. Built features

@@ -146,7 +146,7 @@ namespace GeoDataConverter
         {
             get { return offsetDistance; }
         }
-        public double? OffsetoffsetBearing
+        public double? OffsetBearing
         {
             get { return offsetBearing; }
         } 

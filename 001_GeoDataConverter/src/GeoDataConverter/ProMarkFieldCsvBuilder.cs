@@ -116,7 +116,7 @@ namespace GeoDataConverter
                         // aligned.
                         if (3 == point.Geometry.Dimension)
                         {
-                            builder.Append((point.Geometry.Z).ToString("0.000"));
+                            builder.Append(point.Geometry.Z.ToString("0.000"));
                         }
                         else
                         {

@@ -67,17 +67,17 @@ namespace GeoDataConverter
                     return;
                 }
                 string row = Rows[i];
-                ProMarkCsvFields Fields = new ProMarkCsvFields(row);
-                if (Fields.GotFields)
+                ProMarkCsvFields fields = new ProMarkCsvFields(row);
+                if (fields.GotFields)
                 {
                     // Progress is updated only for rows that parse, so it can jump across rows
                     // that are rejected.
-                    Progress = (float)i / (float)Rows.Count;
+                    Progress = (float)i / Rows.Count;
                     Feature feature = new Feature();
                     feature.KnownAttributes = new KnownAttributeSet();
                     // Only features that fill without error are numbered. Ids stay consecutive
                     // across rejected rows.
-                    if (fillFeature(ref feature, Fields))
+                    if (fillFeature(ref feature, fields))
                     {
                         builder.BuildPoint(null, crdPointId, feature);
                         crdPointId++;
