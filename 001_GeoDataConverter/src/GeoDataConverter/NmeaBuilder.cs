@@ -188,8 +188,7 @@ namespace GeoDataConverter
 				{
 					// The checksum covers the text between '$' and '*'. An empty row makes
 					// Substring throw, and the catch then returns an empty line.
-					var checksum_row = row.ToString().Substring(1);
-					var checksum = GetCheckSum(checksum_row);
+					var checksum = GetCheckSum(row.ToString().Substring(1));
 					row.Append('*');
 					row.Append(checksum.ToString("X2"));
 				}
