@@ -444,11 +444,11 @@ namespace MapData
         {
             if (obj is MapLayer)
             {
-                MapLayer e = (MapLayer)obj;
+                MapLayer other = (MapLayer)obj;
 
                 // Layers are ordered only by data type, so Vector comes before Raster. Layers of
                 // the same type compare as equal.
-                return this.GetDataType().CompareTo(e.GetDataType());
+                return this.GetDataType().CompareTo(other.GetDataType());
             }
             else
                 throw new ArgumentException("obj is not a Map Layer");

@@ -88,7 +88,7 @@ namespace MapData
 
             // if the image has been read from the file, draw it
             if (rasterLayer.GetImage() != null)
-                graph.DrawImage((Image)rasterLayer.GetImage(), dRect);
+                graph.DrawImage(rasterLayer.GetImage(), dRect);
             else
             {
                 // While the image has not been read yet, its footprint is shown as a filled black

@@ -853,27 +853,27 @@ namespace MapData
         public bool AddAttribute(int type, string name, int width, int precision)
         {
             // get dbf datatype and call
-            DBase.DataType dateType;
+            DBase.DataType dataType;
             switch ((AttributeType)type)
             {
                 case AttributeType.text:
-                    dateType = DBase.DataType.CharType;
+                    dataType = DBase.DataType.CharType;
                     break;
                 case AttributeType.numeric:
-                    dateType = DBase.DataType.NumericType;
+                    dataType = DBase.DataType.NumericType;
                     break;
                 case AttributeType.boolean:
-                    dateType = DBase.DataType.LogicalType;
+                    dataType = DBase.DataType.LogicalType;
                     break;
                 case AttributeType.date:
-                    dateType = DBase.DataType.DateType;
+                    dataType = DBase.DataType.DateType;
                     break;
                 default:
                     return false;
             }
 
             // set it
-            bool ret = dBase.AddColumn(name, dateType, width, precision);
+            bool ret = dBase.AddColumn(name, dataType, width, precision);
             // The dbf is reopened read-only after the column is added, whether or not AddColumn
             // succeeded. The result of that reopen is ignored.
             dBase.Open(true);
