@@ -74,9 +74,7 @@ namespace MapData
         public bool Create(GeometryType type, Dimension dm)
         {
             // create shp file
-            ShapefileTypeEnum shpType = ShapefileTypeEnum.NullShapeFile;
-
-            shpType = TypeTrait.GetShpFileType(type, dm, false);
+            ShapefileTypeEnum shpType = TypeTrait.GetShpFileType(type, dm, false);
             if (shpType == ShapefileTypeEnum.NullShapeFile)
                 return false;
 
@@ -388,9 +386,8 @@ namespace MapData
             {
                 if (shpFile.GetShapefileType() == ShapefileTypeEnum.PointShapeFile)
                 {
-                    // The record type codes follow the shapefile specification: 1 is Point, 21 is
-                    // PointM and 11 is PointZ. The code must match the file's shape type.
-                    point.t = 1;
+                    // The record type code must match the file's shape type.
+                    point.t = (int)ShapefileTypeEnum.PointShapeFile;
                     point.coord.x = x;
                     point.coord.y = y;
 
@@ -398,7 +395,7 @@ namespace MapData
                 }
                 else if (shpFile.GetShapefileType() == ShapefileTypeEnum.PointMShapeFile)
                 {
-                    pointM.t = 21;
+                    pointM.t = (int)ShapefileTypeEnum.PointMShapeFile;
                     pointM.coord.x = x;
                     pointM.coord.y = y;
                     // The M value is always written as 0, because this method takes no measure.
@@ -408,7 +405,7 @@ namespace MapData
                 }
                 else if (shpFile.GetShapefileType() == ShapefileTypeEnum.PointZ)
                 {
-                    point3D.t = 11;
+                    point3D.t = (int)ShapefileTypeEnum.PointZ;
                     point3D.coord.x = x;
                     point3D.coord.y = y;
                     point3D.coord.z = z;
@@ -655,7 +652,7 @@ namespace MapData
             {
                 if (shpFile.GetShapefileType() == ShapefileTypeEnum.PointShapeFile)
                 {
-                    point.t = 1;
+                    point.t = (int)ShapefileTypeEnum.PointShapeFile;
                     point.coord.x = x;
                     point.coord.y = y;
 
@@ -663,7 +660,7 @@ namespace MapData
                 }
                 else if (shpFile.GetShapefileType() == ShapefileTypeEnum.PointMShapeFile)
                 {
-                    pointM.t = 21;
+                    pointM.t = (int)ShapefileTypeEnum.PointMShapeFile;
                     pointM.coord.x = x;
                     pointM.coord.y = y;
                     pointM.coord.m = 0;
@@ -672,7 +669,7 @@ namespace MapData
                 }
                 else if (shpFile.GetShapefileType() == ShapefileTypeEnum.PointZ)
                 {
-                    point3D.t = 11;
+                    point3D.t = (int)ShapefileTypeEnum.PointZ;
                     point3D.coord.x = x;
                     point3D.coord.y = y;
                     point3D.coord.z = z;
@@ -1182,9 +1179,7 @@ namespace MapData
                 ShapeStorage src = other as ShapeStorage;
 
                 // create shp file
-                ShapefileTypeEnum shpType = ShapefileTypeEnum.NullShapeFile;
-
-                shpType = TypeTrait.GetShpFileType(src.GetGeometryType(),
+                ShapefileTypeEnum shpType = TypeTrait.GetShpFileType(src.GetGeometryType(),
                                           src.GetDimension(),
                                           false);
                 if (shpType == ShapefileTypeEnum.NullShapeFile)
