@@ -86,18 +86,18 @@ namespace ShpDbfProxy
     public class CPolyLine
     {
         internal static readonly GeometryFactory factory = new GeometryFactory();
-        private int type;
+        private ShapefileTypeEnum type;
         private List<CoordinateZM> points = new List<CoordinateZM>();
         private List<int> parts = new List<int>();
 
         public CPolyLine(int type)
         {
-            this.type = type;
+            this.type = (ShapefileTypeEnum)type;
         }
 
         private bool IsArea
         {
-            get { return type == 5 || type == 15 || type == 25; }
+            get { return type == ShapefileTypeEnum.Polygon || type == ShapefileTypeEnum.PolygonZ || type == ShapefileTypeEnum.PolygonM; }
         }
 
         /// <summary>
