@@ -39,13 +39,6 @@ namespace WebData
         private WebReferenceStationNetwork network;
         private MCoordSystemEx coordSystem;
         private int stepsToGo;
-        private WebRawDataQueryFileEventHandler queryingFileEvent;
-        private WebRawDataQueryFileEventHandler queryingFileErrorEvent;
-        private WebRawDataFindStationEventHandler findingStationEvent;
-        private WebFileDownloadEventHandler downloadingFileEvent;
-        private WebFileDownloadEventHandler downloadingFileErrorEvent;
-        private WebRawDataRenderFileEventHandler renderingFileEvent;
-        private WebRawDataRenderFileEventHandler renderingFileErrorEvent;
         
         public WebRawDataManager(WebReferenceStationNetwork network, MCoordSystemEx coordSystem, string targetFolder)
         {
@@ -174,189 +167,19 @@ namespace WebData
             set { cancelled = value; }
         }
 
-        public event WebRawDataQueryFileEventHandler QueryingFile
-        {
-            add
-            {
-                // This lock-free add retries with CompareExchange until no concurrent add or
-                // remove has raced it, which gives the same result as a field-like event.
-                WebRawDataQueryFileEventHandler handler = queryingFileEvent;
-                WebRawDataQueryFileEventHandler handler2;
-                do
-                {
-                    handler2 = handler;
-                    WebRawDataQueryFileEventHandler value2 = (WebRawDataQueryFileEventHandler)Delegate.Combine(handler2, value);
-                    handler = System.Threading.Interlocked.CompareExchange<WebRawDataQueryFileEventHandler>(ref queryingFileEvent, value2, handler2);
-                } while (handler != handler2);
-            }
-            remove
-            {
-                WebRawDataQueryFileEventHandler handler = queryingFileEvent;
-                WebRawDataQueryFileEventHandler handler2;
-                do
-                {
-                    handler2 = handler;
-                    WebRawDataQueryFileEventHandler value2 = (WebRawDataQueryFileEventHandler)Delegate.Remove(handler2, value);
-                    handler = System.Threading.Interlocked.CompareExchange<WebRawDataQueryFileEventHandler>(ref queryingFileEvent, value2, handler2);
-                } while (handler != handler2);
-            }
-        }
+        public event WebRawDataQueryFileEventHandler QueryingFile;
 
-        public event WebRawDataQueryFileEventHandler QueryingFileError
-        {
-            add
-            {
-                WebRawDataQueryFileEventHandler handler = queryingFileErrorEvent;
-                WebRawDataQueryFileEventHandler handler2;
-                do
-                {
-                    handler2 = handler;
-                    WebRawDataQueryFileEventHandler value2 = (WebRawDataQueryFileEventHandler)Delegate.Combine(handler2, value);
-                    handler = System.Threading.Interlocked.CompareExchange<WebRawDataQueryFileEventHandler>(ref queryingFileErrorEvent, value2, handler2);
-                } while (handler != handler2);
-            }
-            remove
-            {
-                WebRawDataQueryFileEventHandler handler = queryingFileErrorEvent;
-                WebRawDataQueryFileEventHandler handler2;
-                do
-                {
-                    handler2 = handler;
-                    WebRawDataQueryFileEventHandler value2 = (WebRawDataQueryFileEventHandler)Delegate.Remove(handler2, value);
-                    handler = System.Threading.Interlocked.CompareExchange<WebRawDataQueryFileEventHandler>(ref queryingFileErrorEvent, value2, handler2);
-                } while (handler != handler2);
-            }
-        }
+        public event WebRawDataQueryFileEventHandler QueryingFileError;
 
-        public event WebRawDataFindStationEventHandler FindingStation
-        {
-            add
-            {
-                WebRawDataFindStationEventHandler handler = findingStationEvent;
-                WebRawDataFindStationEventHandler handler2;
-                do
-                {
-                    handler2 = handler;
-                    WebRawDataFindStationEventHandler value2 = (WebRawDataFindStationEventHandler)Delegate.Combine(handler2, value);
-                    handler = System.Threading.Interlocked.CompareExchange<WebRawDataFindStationEventHandler>(ref findingStationEvent, value2, handler2);
-                } while (handler != handler2);
-            }
-            remove
-            {
-                WebRawDataFindStationEventHandler handler = findingStationEvent;
-                WebRawDataFindStationEventHandler handler2;
-                do
-                {
-                    handler2 = handler;
-                    WebRawDataFindStationEventHandler value2 = (WebRawDataFindStationEventHandler)Delegate.Remove(handler2, value);
-                    handler = System.Threading.Interlocked.CompareExchange<WebRawDataFindStationEventHandler>(ref findingStationEvent, value2, handler2);
-                } while (handler != handler2);
-            }
-        }
+        public event WebRawDataFindStationEventHandler FindingStation;
 
-        public event WebFileDownloadEventHandler DownloadingFile
-        {
-            add
-            {
-                WebFileDownloadEventHandler handler = downloadingFileEvent;
-                WebFileDownloadEventHandler handler2;
-                do
-                {
-                    handler2 = handler;
-                    WebFileDownloadEventHandler value2 = (WebFileDownloadEventHandler)Delegate.Combine(handler2, value);
-                    handler = System.Threading.Interlocked.CompareExchange<WebFileDownloadEventHandler>(ref downloadingFileEvent, value2, handler2);
-                } while (handler != handler2);
-            }
-            remove
-            {
-                WebFileDownloadEventHandler handler = downloadingFileEvent;
-                WebFileDownloadEventHandler handler2;
-                do
-                {
-                    handler2 = handler;
-                    WebFileDownloadEventHandler value2 = (WebFileDownloadEventHandler)Delegate.Remove(handler2, value);
-                    handler = System.Threading.Interlocked.CompareExchange<WebFileDownloadEventHandler>(ref downloadingFileEvent, value2, handler2);
-                } while (handler != handler2);
-            }
-        }
+        public event WebFileDownloadEventHandler DownloadingFile;
 
-        public event WebFileDownloadEventHandler DownloadingFileError
-        {
-            add
-            {
-                WebFileDownloadEventHandler handler = downloadingFileErrorEvent;
-                WebFileDownloadEventHandler handler2;
-                do
-                {
-                    handler2 = handler;
-                    WebFileDownloadEventHandler value2 = (WebFileDownloadEventHandler)Delegate.Combine(handler2, value);
-                    handler = System.Threading.Interlocked.CompareExchange<WebFileDownloadEventHandler>(ref downloadingFileErrorEvent, value2, handler2);
-                } while (handler != handler2);
-            }
-            remove
-            {
-                WebFileDownloadEventHandler handler = downloadingFileErrorEvent;
-                WebFileDownloadEventHandler handler2;
-                do
-                {
-                    handler2 = handler;
-                    WebFileDownloadEventHandler value2 = (WebFileDownloadEventHandler)Delegate.Remove(handler2, value);
-                    handler = System.Threading.Interlocked.CompareExchange<WebFileDownloadEventHandler>(ref downloadingFileErrorEvent, value2, handler2);
-                } while (handler != handler2);
-            }
-        }
+        public event WebFileDownloadEventHandler DownloadingFileError;
 
-        public event WebRawDataRenderFileEventHandler RenderingFile
-        {
-            add
-            {
-                WebRawDataRenderFileEventHandler handler = renderingFileEvent;
-                WebRawDataRenderFileEventHandler handler2;
-                do
-                {
-                    handler2 = handler;
-                    WebRawDataRenderFileEventHandler value2 = (WebRawDataRenderFileEventHandler)Delegate.Combine(handler2, value);
-                    handler = System.Threading.Interlocked.CompareExchange<WebRawDataRenderFileEventHandler>(ref renderingFileEvent, value2, handler2);
-                } while (handler != handler2);
-            }
-            remove
-            {
-                WebRawDataRenderFileEventHandler handler = renderingFileEvent;
-                WebRawDataRenderFileEventHandler handler2;
-                do
-                {
-                    handler2 = handler;
-                    WebRawDataRenderFileEventHandler value2 = (WebRawDataRenderFileEventHandler)Delegate.Remove(handler2, value);
-                    handler = System.Threading.Interlocked.CompareExchange<WebRawDataRenderFileEventHandler>(ref renderingFileEvent, value2, handler2);
-                } while (handler != handler2);
-            }
-        }
+        public event WebRawDataRenderFileEventHandler RenderingFile;
 
-        public event WebRawDataRenderFileEventHandler RenderingFileError
-        {
-            add
-            {
-                WebRawDataRenderFileEventHandler handler = renderingFileErrorEvent;
-                WebRawDataRenderFileEventHandler handler2;
-                do
-                {
-                    handler2 = handler;
-                    WebRawDataRenderFileEventHandler value2 = (WebRawDataRenderFileEventHandler)Delegate.Combine(handler2, value);
-                    handler = System.Threading.Interlocked.CompareExchange<WebRawDataRenderFileEventHandler>(ref renderingFileErrorEvent, value2, handler2);
-                } while (handler != handler2);
-            }
-            remove
-            {
-                WebRawDataRenderFileEventHandler handler = renderingFileErrorEvent;
-                WebRawDataRenderFileEventHandler handler2;
-                do
-                {
-                    handler2 = handler;
-                    WebRawDataRenderFileEventHandler value2 = (WebRawDataRenderFileEventHandler)Delegate.Remove(handler2, value);
-                    handler = System.Threading.Interlocked.CompareExchange<WebRawDataRenderFileEventHandler>(ref renderingFileErrorEvent, value2, handler2);
-                } while (handler != handler2);
-            }
-        }
+        public event WebRawDataRenderFileEventHandler RenderingFileError;
 
         public void AddSubmittedObservation(WebRawDataObservation observation)
         {
@@ -769,9 +592,9 @@ namespace WebData
         
         protected void OnQueryingFile(WebRawDataQueryFileStatus status)
         {
-            if (queryingFileEvent != null)
+            if (QueryingFile != null)
             {
-                queryingFileEvent(status);
+                QueryingFile(status);
             }
             // The handler may set status.Cancel, and copying it here is how the loops in Search
             // and Download learn of the request. It is ORed, so a later status without Cancel
@@ -781,52 +604,52 @@ namespace WebData
 
         protected void OnQueryingFileError(WebRawDataQueryFileStatus status)
         {
-            if (queryingFileErrorEvent != null)
+            if (QueryingFileError != null)
             {
-                queryingFileErrorEvent(status);
+                QueryingFileError(status);
             }
         }
 
         protected void OnFindingStation(WebRawDataFindStationStatus status)
         {
-            if (findingStationEvent != null)
+            if (FindingStation != null)
             {
-                findingStationEvent(status);
+                FindingStation(status);
             }
             Cancelled |= status.Cancel;  // Syncronize the cancel flag
         }
 
         protected void OnDownloadingFile(WebFileDownloadStatus status)
         {
-            if (downloadingFileEvent != null)
+            if (DownloadingFile != null)
             {
-                downloadingFileEvent(status);
+                DownloadingFile(status);
             }
             Cancelled |= status.Cancel;  // Syncronize the cancel flag
         }
 
         protected void OnDownloadingFileError(WebFileDownloadStatus status)
         {
-            if (downloadingFileErrorEvent != null)
+            if (DownloadingFileError != null)
             {
-                downloadingFileErrorEvent(status);
+                DownloadingFileError(status);
             }
         }
 
         protected void OnRenderingFile(WebRawDataRenderFileStatus status)
         {
-            if (renderingFileEvent != null)
+            if (RenderingFile != null)
             {
-                renderingFileEvent(status);
+                RenderingFile(status);
             }
             Cancelled |= status.Cancel;  // Syncronize the cancel flag
         }
 
         protected void OnRenderingFileError(WebRawDataRenderFileStatus status)
         {
-            if (renderingFileErrorEvent != null)
+            if (RenderingFileError != null)
             {
-                renderingFileErrorEvent(status);
+                RenderingFileError(status);
             }
         }
 
