@@ -229,32 +229,30 @@ namespace WebData
         {
             try
             {
-                bool bb;
                 String outputDir = TargetFileName;
-                using (ZipArchive f = ZipFile.OpenRead(inputFileName))
+                using (ZipArchive archive = ZipFile.OpenRead(inputFileName))
                 {
-                    foreach (var e in f.Entries)
+                    foreach (var entry in archive.Entries)
                     {
-                        String p = Path.Combine(outputDir, e.FullName);
+                        String entryPath = Path.Combine(outputDir, entry.FullName);
                         // Entries whose combined path resolves outside the output folder are
                         // skipped.
-                        if (!IsInsideFolder(outputDir, p))
+                        if (!IsInsideFolder(outputDir, entryPath))
                         {
                             continue;
                         }
                         // Files that already exist are left unchanged rather than overwritten. The
                         // entry's folders are created first, and a folder entry has no file.
-                        if (!File.Exists(p))
+                        if (!File.Exists(entryPath))
                         {
-                            Directory.CreateDirectory(Path.GetDirectoryName(p));
-                            if (e.Name != "")
-                                e.ExtractToFile(p);
+                            Directory.CreateDirectory(Path.GetDirectoryName(entryPath));
+                            if (entry.Name != "")
+                                entry.ExtractToFile(entryPath);
                         }
                     }
                 }
 
-                bb = true;
-                return bb;
+                return true;
             }
             catch
             {
