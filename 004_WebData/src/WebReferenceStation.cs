@@ -122,8 +122,7 @@ namespace WebData
 			{
 				// Appends to the existing list and does not clear it, so setting this twice keeps
 				// both sets. An empty string adds one empty name.
-				string res = value;
-				string[] tokens = res.Split(',');
+				string[] tokens = value.Split(',');
 				foreach(string s in tokens)
 				{
 					ServerNameList.Add(s);
