@@ -100,10 +100,10 @@ namespace WebData
         {
             if (obj is WebRawDataObservation)
             {
-                WebRawDataObservation file = obj as WebRawDataObservation;
+                WebRawDataObservation observation = obj as WebRawDataObservation;
                 // Orders observations by start time only, so two observations starting at the same
                 // instant compare as equal and end time plays no part.
-                return this.StartTime.CompareTo(file.StartTime);
+                return this.StartTime.CompareTo(observation.StartTime);
             }
             // A non-observation argument compares as equal rather than throwing, so mixed lists
             // sort without an exception but in no defined place for foreign items.

@@ -129,35 +129,35 @@ namespace WebData
             System.Globalization.CultureInfo currentCulture = Thread.CurrentThread.CurrentCulture;
             Thread.CurrentThread.CurrentCulture = CultureInfo.InvariantCulture;
 
-            string[] substitutionStart = new string[(int)SubstitutionIndex.MAX];
+            string[] substitutionValues = new string[(int)SubstitutionIndex.MAX];
             // Day of week as 0 to 6, starting at Sunday.
-            substitutionStart[(int)SubstitutionIndex.d] = ((int)time.DayOfWeek).ToString("d");
-            substitutionStart[(int)SubstitutionIndex.dd] = time.ToString("dd");
-            substitutionStart[(int)SubstitutionIndex.ddd] = time.DayOfYear.ToString("000");
+            substitutionValues[(int)SubstitutionIndex.d] = ((int)time.DayOfWeek).ToString("d");
+            substitutionValues[(int)SubstitutionIndex.dd] = time.ToString("dd");
+            substitutionValues[(int)SubstitutionIndex.ddd] = time.DayOfYear.ToString("000");
             // Hour letter: 0 gives 'a', 23 gives 'x'.
-            substitutionStart[(int)SubstitutionIndex.h] = ((Char)('a' + time.Hour)).ToString();
-            substitutionStart[(int)SubstitutionIndex.hh] = time.ToString("HH");
-            substitutionStart[(int)SubstitutionIndex.mm] = time.ToString("mm");
-            substitutionStart[(int)SubstitutionIndex.MM] = time.ToString("MM");
+            substitutionValues[(int)SubstitutionIndex.h] = ((Char)('a' + time.Hour)).ToString();
+            substitutionValues[(int)SubstitutionIndex.hh] = time.ToString("HH");
+            substitutionValues[(int)SubstitutionIndex.mm] = time.ToString("mm");
+            substitutionValues[(int)SubstitutionIndex.MM] = time.ToString("MM");
             // First two letters of the month, uppercase; March gives "MA".
-            substitutionStart[(int)SubstitutionIndex.MO] = time.ToString("MMM").Substring(0, 2).ToUpper();
-            substitutionStart[(int)SubstitutionIndex.Mon] = time.ToString("MMM");
+            substitutionValues[(int)SubstitutionIndex.MO] = time.ToString("MMM").Substring(0, 2).ToUpper();
+            substitutionValues[(int)SubstitutionIndex.Mon] = time.ToString("MMM");
             // A null stationName throws here.
-            substitutionStart[(int)SubstitutionIndex.ssss] = stationName.ToLower();
+            substitutionValues[(int)SubstitutionIndex.ssss] = stationName.ToLower();
 
-            substitutionStart[(int)SubstitutionIndex.SSSS] = stationName.ToUpper();
-            substitutionStart[(int)SubstitutionIndex.Station] = longStationName;
+            substitutionValues[(int)SubstitutionIndex.SSSS] = stationName.ToUpper();
+            substitutionValues[(int)SubstitutionIndex.Station] = longStationName;
 
             GpsTime gpsTime = new GpsTime(time);
             // GPS week, zero-padded to four digits.
-            substitutionStart[(int)SubstitutionIndex.wwww] = gpsTime.Week.ToString("0000");
-            substitutionStart[(int)SubstitutionIndex.yy] = time.ToString("yy");
-            substitutionStart[(int)SubstitutionIndex.yyyy] = time.ToString("yyyy");
+            substitutionValues[(int)SubstitutionIndex.wwww] = gpsTime.Week.ToString("0000");
+            substitutionValues[(int)SubstitutionIndex.yy] = time.ToString("yy");
+            substitutionValues[(int)SubstitutionIndex.yyyy] = time.ToString("yyyy");
 
             string result = pattern;
             for (int i = 0; i < (int)SubstitutionIndex.MAX; i++)
             {
-                result = result.Replace(substitutionStatement[i], substitutionStart[i]);
+                result = result.Replace(substitutionStatement[i], substitutionValues[i]);
             }
 
             Thread.CurrentThread.CurrentCulture = currentCulture;

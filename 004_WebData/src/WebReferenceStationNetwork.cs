@@ -76,9 +76,9 @@ namespace WebData
 				{
 					//Read xml config
 					XmlSerializer serializer = new XmlSerializer(typeof(WebReferenceStationCollection));
-					WebReferenceStationCollection network;
+					WebReferenceStationCollection subset;
 					using (StreamReader reader = new StreamReader(file))
-						network = (WebReferenceStationCollection) serializer.Deserialize(reader);
+						subset = (WebReferenceStationCollection) serializer.Deserialize(reader);
 
 					//Add station subsets to local collecction
 					string localFileName = Path.GetFileName(file);
@@ -86,9 +86,9 @@ namespace WebData
 					// writes each subset back under this same key.
 					string setName = localFileName.Remove(localFileName.Length -WebReferenceStationNetwork.stationFileExtension.Length);
 					// Dictionary.Add throws on a duplicate key, which makes Load return false.
-					this.stationSubsets.Add(setName, network);
+					this.stationSubsets.Add(setName, subset);
 
-					foreach(WebReferenceStation subStation in network)
+					foreach(WebReferenceStation subStation in subset)
 					{
 						this.Stations.Add(subStation);
 					}
@@ -105,9 +105,9 @@ namespace WebData
 						server = (WebRawDataServer) serializer.Deserialize(reader);
 
 					//Read xml config for WebService
-					string file2 = Path.Combine(folder, server.Name + WebReferenceStationNetwork.serviceFileExtension);
+					string serviceFile = Path.Combine(folder, server.Name + WebReferenceStationNetwork.serviceFileExtension);
 					serializer = new XmlSerializer(typeof(WebRawDataServiceCollection));
-					using (StreamReader reader = new StreamReader(file2))
+					using (StreamReader reader = new StreamReader(serviceFile))
 						server.Services = (WebRawDataServiceCollection) serializer.Deserialize(reader);
 
 					this.Servers.Add(server);
