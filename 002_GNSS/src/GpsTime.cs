@@ -54,9 +54,9 @@ namespace GNSS
 
         public GpsTime(DateTime time)
         {
-            GpsTime tmp = time;
-            this.week = tmp.week;
-            this.time = tmp.time;
+            GpsTime converted = time;
+            this.week = converted.week;
+            this.time = converted.time;
         }
 
         #region -- public properties --
@@ -111,7 +111,7 @@ namespace GNSS
             min = ((allSec / 60)) % 60;
             hour = ((allSec / 3600) % 24);
 
-            int tmp, doy, gpsday;
+            int years, gpsday;
             double j;
 
             // Seconds past one day become extra days here. A time of a week or more therefore
@@ -120,8 +120,8 @@ namespace GNSS
             // This is the day count used by the March-based year/month formula below, with March
             // as month 0.
             j = gpsday + gpsweek * 7 + 29165;
-            tmp = (int)((j + 0.8) / 365.25);
-            j -= Math.Floor(tmp * 365.25);
+            years = (int)((j + 0.8) / 365.25);
+            j -= Math.Floor(years * 365.25);
 
             int k = (int)((j + 0.5) / 30.6);
             day = ((int)(Math.Floor(j) - Math.Floor(k * 30.6 + 0.5))) + 1;
@@ -129,11 +129,11 @@ namespace GNSS
             // in the March-based count.
             if (k > 9)
             {
-                tmp++;
+                years++;
                 k -= 12;
             }
             mon = k + 3;
-            year = tmp + 1900;
+            year = years + 1900;
 
             return new DateTime(year, mon, day, hour, min, ss, ms);
         }
