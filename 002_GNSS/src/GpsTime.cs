@@ -194,7 +194,7 @@ namespace GNSS
         public static implicit operator double(GpsTime time)
         {
             // This is the total seconds since the GPS epoch, with the week folded into seconds.
-            return time.Time + SEC_IN_WEEK * ((double)time.Week);
+            return time.Time + SEC_IN_WEEK * time.Week;
         }
 
         /// <summary>
@@ -251,7 +251,7 @@ namespace GNSS
         public static double operator -(GpsTime left, GpsTime right)
         {
             // The weeks are subtracted as int before scaling, so the result can be negative.
-            return (((double)(left.Week - right.Week) * SEC_IN_WEEK) + left.Time - right.Time);
+            return ((left.Week - right.Week) * SEC_IN_WEEK) + left.Time - right.Time;
         }
 
         /// <summary>
