@@ -165,8 +165,8 @@ namespace WebData
 		{
 			if(obj is WebRawDataSessionSpanExtension)
 			{
-				WebRawDataSessionSpanExtension session = obj as WebRawDataSessionSpanExtension;
-				return this.WantedTimeSpan.CompareTo(session.WantedTimeSpan);
+				WebRawDataSessionSpanExtension other = obj as WebRawDataSessionSpanExtension;
+				return this.WantedTimeSpan.CompareTo(other.WantedTimeSpan);
 			}
 			else
 				return 0;
